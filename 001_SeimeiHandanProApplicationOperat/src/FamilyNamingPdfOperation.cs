@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using System.Text.Json;
+using FortuneKit.Application.Operations;
+using FortuneKit.Application.Validation;
+using SeimeiHandanPro.Rulesets.Name;
+using SeimeiHandanPro.Rulesets.Pdf;
+using SeimeiHandanPro.Rulesets.Pdf.Sections;
+using SeimeiHandanPro.Rulesets.Profiles;
+
+namespace SeimeiHandanPro.Application.Operations;
+
+/// <summary>M3-E 家族分散命名 PDF の入力 (生データ + 集計済み行)。</summary>
+public sealed record FamilyNamingPdfRequest(
+    string Surname,
+    IReadOnlyList<FamilyNamingMember> Members,
+    IReadOnlyList<FamilyNamingCandidateRow> Rows,
+    string OutputDirectory,
+    PractitionerProfile? Profile = null,
+    bool IsTrial = false,
+    string? DesignThemeId = null);
+
+/// <summary>M3-E 家族分散命名 PDF の結果。</summary>
+public sealed record FamilyNamingPdfResult(
+    string OutputPath,
+    long BytesWritten,
+    int MemberCount,
+    int CandidateCount,
+    System.DateTimeOffset CreatedAt,
+    string Message);

@@ -1,0 +1,17 @@
+using System.Text.Json;
+using FortuneKit.Application.Operations;
+using FortuneKit.Application.Validation;
+using SeimeiHandanPro.Core.Services;
+using SeimeiHandanPro.Rulesets.Pdf;
+using SeimeiHandanPro.Rulesets.Pdf.Sections;
+using SeimeiHandanPro.Rulesets.Profiles;
+
+namespace SeimeiHandanPro.Application.Operations;
+
+/// <summary>M3-F 改名候補 一括比較表 単体モードの結果。</summary>
+public sealed record NamingBatchPdfResult(
+    string OutputPath,
+    long BytesWritten,
+    int CandidateCount,
+    System.DateTimeOffset CreatedAt,
+    string Message);

@@ -1,0 +1,23 @@
+using FortuneKit.Application.Operations;
+using FortuneKit.Application.Validation;
+using SeimeiHandanPro.Core.Services;
+using SeimeiHandanPro.Rulesets.Pdf;
+using SeimeiHandanPro.Rulesets.Pdf.Sections;
+using SeimeiHandanPro.Rulesets.Profiles;
+
+namespace SeimeiHandanPro.Application.Operations;
+
+/// <summary>M3-D 改名前後比較 PDF の入力。</summary>
+public sealed record RenameComparePdfRequest(
+    NameDiffResult Diff,
+    string OutputDirectory,
+    PractitionerProfile? Profile = null,
+    bool IsTrial = false,
+    string? DesignThemeId = null);
+
+/// <summary>M3-D 改名前後比較 PDF の結果。</summary>
+public sealed record RenameComparePdfResult(
+    string OutputPath,
+    long BytesWritten,
+    System.DateTimeOffset CreatedAt,
+    string Message);

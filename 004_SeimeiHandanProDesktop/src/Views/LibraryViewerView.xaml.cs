@@ -1,0 +1,18 @@
+/*
+ * Code-behind whose constructor only calls InitializeComponent, building the element tree declared
+ * in this control's XAML.
+ */
+using System.Windows;
+using System.Windows.Controls;
+using SeimeiHandanPro.Desktop.ViewModels;
+using SeimeiHandanPro.Rulesets.Operations;
+
+namespace SeimeiHandanPro.Desktop.Views;
+
+public partial class LibraryViewerView : UserControl
+{
+    public LibraryViewerView()
+    {
+        InitializeComponent();
+    }
+}

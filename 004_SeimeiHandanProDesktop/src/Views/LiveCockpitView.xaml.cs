@@ -1,0 +1,14 @@
+/*
+ * Code-behind that only builds the control's layout from its XAML.
+ */
+using System.Windows.Controls;
+
+namespace SeimeiHandanPro.Desktop.Views;
+
+public partial class LiveCockpitView : UserControl
+{
+    public LiveCockpitView()
+    {
+        InitializeComponent();
+    }
+}

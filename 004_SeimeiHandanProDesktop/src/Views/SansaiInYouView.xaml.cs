@@ -1,0 +1,15 @@
+/*
+ * Code-behind that only loads the control's layout from its XAML.
+ */
+using System.Windows.Controls;
+using SeimeiHandanPro.Desktop.ViewModels;
+
+namespace SeimeiHandanPro.Desktop.Views;
+
+public partial class SansaiInYouView : UserControl
+{
+    public SansaiInYouView()
+    {
+        InitializeComponent();
+    }
+}
