@@ -1,0 +1,9 @@
+namespace FortuneKit.Domain;
+
+public enum Gender
+{
+    Unspecified,
+    Male,
+    Female,
+    Unknown,
+}
