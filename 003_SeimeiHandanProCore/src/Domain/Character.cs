@@ -13,7 +13,7 @@ public sealed record Character(
     int Strokes,
     StrokeSource Source,
     string SourceNote,
-    bool IsSurname)
+    bool IsSurname = false)
 {
     public InYouKind InYou => SeimeiCodes.InYouOf(Strokes);
     public FiveElement Element => SeimeiCodes.ElementOf(Strokes);

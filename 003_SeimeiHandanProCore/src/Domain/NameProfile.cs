@@ -12,8 +12,8 @@ public sealed record NameProfile(
     string GivenName,
     string SurnameReading,
     string GivenReading,
-    DateOnly? BirthDate,
-    Gender Gender,
+    DateOnly? BirthDate = null,
+    Gender Gender = default,
     IReadOnlyDictionary<string, int>? StrokeOverrides = null)
 {
     /// <summary>

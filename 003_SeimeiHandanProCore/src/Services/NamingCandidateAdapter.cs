@@ -7,7 +7,6 @@
  */
 using System.Collections.Generic;
 using System.Linq;
-using FortuneKit.Application.Results;
 using SeimeiHandanPro.Core.Domain;
 using SeimeiHandanPro.Core.Masters;
 
@@ -31,16 +30,16 @@ public static class NamingCandidateAdapter
             "命名候補（仮の画数組合せ）のため、実際の漢字・陰陽は未確定です。");
 
         return new SeimeiChart(
-            Profile: kanjiProfile,
-            Calc: calc,
+            Input: kanjiProfile,
+            Profile: calc,
             SurnameCharacters: System.Array.Empty<Character>(),
             GivenCharacters: System.Array.Empty<Character>(),
             Grids: candidate.Grids,
             Sansai: candidate.Sansai,
             InYou: inYou,
             TotalStrokes: candidate.Grids.Total.Strokes,
-            Overall: candidate.Overall,
-            Highlights: new[] { "命名候補（仮の画数組合せ）から作成した参考用の命式です。実際の漢字を決めたら、あらためて鑑定してください。" },
+            OverallFortune: candidate.Overall,
+            Warnings: new[] { "命名候補（仮の画数組合せ）から作成した参考用の命式です。実際の漢字を決めたら、あらためて鑑定してください。" },
             MasterVersion: masterVersion);
     }
 

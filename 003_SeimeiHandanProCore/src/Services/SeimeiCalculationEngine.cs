@@ -44,16 +44,16 @@ public sealed class SeimeiCalculationEngine : ISeimeiCalculationEngine
         var overall = ComputeOverall(grids, sansai);
 
         return new SeimeiChart(
-            Profile: profile,
-            Calc: calc,
+            Input: profile,
+            Profile: calc,
             SurnameCharacters: surname,
             GivenCharacters: given,
             Grids: grids,
             Sansai: sansai,
             InYou: inYou,
             TotalStrokes: totalStrokes,
-            Overall: overall,
-            Highlights: highlights,
+            OverallFortune: overall,
+            Warnings: highlights,
             MasterVersion: MasterVersion);
     }
 
@@ -434,18 +434,18 @@ public sealed class SeimeiCalculationEngine : ISeimeiCalculationEngine
                          "五格（天格・人格・地格・外格・総格）の五行相性と、三才配置（天格・人格・地格の連関）の吉凶から算定しています（参考値）。";
 
         return new SeimeiCompatibilityResult(
-            Left: a,
-            Right: b,
+            A: a,
+            B: b,
             Score: score,
             Fortune: fortune,
             Highlights: highlights,
             Summary: summary,
-            PersonHarmony: personHarmony,
-            TotalHarmony: totalHarmony,
-            DaiHarmony: daiHarmony,
-            ChiHarmony: chiHarmony,
-            OuterHarmony: outerHarmony,
-            SansaiHarmony: sansaiHarmony);
+            PersonScore: personHarmony,
+            TotalScore: totalHarmony,
+            HeavenScore: daiHarmony,
+            EarthScore: chiHarmony,
+            OuterScore: outerHarmony,
+            SansaiScore: sansaiHarmony);
     }
 
     /// <summary>三才配置の吉凶点（大吉なら95・凶なら32 など）</summary>

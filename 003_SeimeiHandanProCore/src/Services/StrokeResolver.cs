@@ -1,7 +1,7 @@
 /*
  * Resolves each character of a name to a stroke count by trying sources in a fixed order and
  * returning at the first hit: the caller's manual overrides, the kana table, old-form aliases
- * (only when the glyph style is Auto), the bundled kanji table, then Unihan reference data. Every
+ * (only when the glyph style is Kyujitai), the bundled kanji table, then Unihan reference data. Every
  * result is a Character that records the input glyph, the glyph actually counted, the count, the
  * source that answered and a readable reason. ResolveName runs Resolve over the surname and
  * given-name characters with the same settings and overrides. It also passes one warnings list, so
@@ -19,7 +19,7 @@ namespace SeimeiHandanPro.Core.Services;
 /// 解決優先順位:
 ///   1. ユーザー override（画数手動補正）
 ///   2. かな系（KanaStrokeMaster）
-///   3. GlyphStyle.Auto のときのみ KyujitaiAliasMaster（旧字体）に問い合わせ
+///   3. GlyphStyleMode.Kyujitai のときのみ KyujitaiAliasMaster（旧字体）に問い合わせ
 ///   4. KanjiStrokeMaster（RadicalStroke が Kangxi のときは部首独立画数を優先）
 ///   5. UnihanStrokeData（strokes.json・参考値）
 ///   6. Unknown（未登録 — 手動指定が必要）
@@ -47,7 +47,7 @@ public static class StrokeResolver
                 Glyph: inputGlyph,
                 Strokes: manual,
                 Source: StrokeSource.Manual,
-                StrokeReason: $"manual: 手動指定 {manual}画",
+                SourceNote: $"manual: 手動指定 {manual}画",
                 IsSurname: isSurname);
         }
 
@@ -62,13 +62,13 @@ public static class StrokeResolver
                 Glyph: inputGlyph,
                 Strokes: ks,
                 Source: StrokeSource.Kana,
-                StrokeReason: $"かな {ks}画",
+                SourceNote: $"かな {ks}画",
                 IsSurname: isSurname);
         }
 
-        // 3. GlyphStyle.Auto のときのみ、先に旧字体エイリアスへ問い合わせる。
+        // 3. GlyphStyleMode.Kyujitai のときのみ、先に旧字体エイリアスへ問い合わせる。
         //    該当しなければ通常の画数マスターへ進む。
-        if (calc.GlyphStyle == GlyphStyle.Auto)
+        if (calc.GlyphStyle == GlyphStyleMode.Kyujitai)
         {
             // On a hit, Glyph becomes the old form, and later display and breakdown use that
             // glyph. With any other GlyphStyle this step is skipped and the kanji table counts the
@@ -82,7 +82,7 @@ public static class StrokeResolver
                     Glyph: alias.OldGlyph,
                     Strokes: alias.OldStrokes,
                     Source: StrokeSource.Kyujitai,
-                    StrokeReason: reason,
+                    SourceNote: reason,
                     IsSurname: isSurname);
             }
         }
@@ -94,7 +94,7 @@ public static class StrokeResolver
         if (entry is not null)
         {
             // RadicalStroke == Kangxi のとき、部首独立画数が定義されていれば採用する。
-            if (calc.RadicalStroke == RadicalStrokeRule.Kangxi)
+            if (calc.RadicalStroke == RadicalStrokeMode.KangxiIndependent)
             {
                 if (entry.KangxiStrokes is int kxStrokes)
                 {
@@ -110,7 +110,7 @@ public static class StrokeResolver
                         Glyph: inputGlyph,
                         Strokes: kxStrokes,
                         Source: StrokeSource.Radical,
-                        StrokeReason: reason,
+                        SourceNote: reason,
                         IsSurname: isSurname);
                 }
             }
@@ -124,7 +124,7 @@ public static class StrokeResolver
                 Glyph: inputGlyph,
                 Strokes: entry.NormalStrokes,
                 Source: StrokeSource.Bundled,
-                StrokeReason: normalReason,
+                SourceNote: normalReason,
                 IsSurname: isSurname);
         }
 
@@ -135,7 +135,7 @@ public static class StrokeResolver
         // does not tell which count was taken.
         if (unihan is not null)
         {
-            if (calc.RadicalStroke == RadicalStrokeRule.Kangxi)
+            if (calc.RadicalStroke == RadicalStrokeMode.KangxiIndependent)
             {
                 if (unihan.Value.Kangxi is int kx)
                 {
@@ -144,7 +144,7 @@ public static class StrokeResolver
                         Glyph: inputGlyph,
                         Strokes: kx,
                         Source: StrokeSource.Unihan,
-                        StrokeReason: kx != unihan.Value.Normal
+                        SourceNote: kx != unihan.Value.Normal
                             ? $"部首独立画数 {kx}画（通常{unihan.Value.Normal}画）"
                             : $"画数 {kx}画",
                         IsSurname: isSurname);
@@ -156,7 +156,7 @@ public static class StrokeResolver
                 Glyph: inputGlyph,
                 Strokes: unihan.Value.Normal,
                 Source: StrokeSource.Unihan,
-                StrokeReason: $"通常画数 {unihan.Value.Normal}画",
+                SourceNote: $"通常画数 {unihan.Value.Normal}画",
                 IsSurname: isSurname);
         }
 
@@ -170,7 +170,7 @@ public static class StrokeResolver
             Glyph: inputGlyph,
             Strokes: 0,
             Source: StrokeSource.Unknown,
-            StrokeReason: "未登録：手動画数を指定してください",
+            SourceNote: "未登録：手動画数を指定してください",
             IsSurname: isSurname);
     }
 
