@@ -35,16 +35,16 @@ public class CoreTests
     [Fact]
     public void Reads_kanji_that_only_the_unihan_table_holds()
     {
-        var chart = Chart("森", "優花");
+        var chart = Chart("菅", "優奈");
 
         Assert.False(chart.HasUnknownCharacters);
         Assert.All(chart.AllCharacters, c => Assert.Equal(StrokeSource.Unihan, c.Source));
-        // 森12 優17 花 (艸 を 6 画とする康熙の数え方で 10)
-        Assert.Equal([12, 17, 10], chart.AllCharacters.Select(c => c.Strokes));
-        Assert.Equal(13, chart.Grids.Heaven.Strokes); // 1字姓に霊数1
+        // 菅 (艸 を 6 画とする康熙の数え方で 14) 優17 奈8
+        Assert.Equal([14, 17, 8], chart.AllCharacters.Select(c => c.Strokes));
+        Assert.Equal(15, chart.Grids.Heaven.Strokes); // 1字姓に霊数1
 
-        var plain = Chart("森", "優花", Kumazaki with { RadicalStroke = RadicalStrokeMode.DictionaryNormal });
-        Assert.Equal(7, plain.GivenCharacters[1].Strokes);
+        var plain = Chart("菅", "優奈", Kumazaki with { RadicalStroke = RadicalStrokeMode.DictionaryNormal });
+        Assert.Equal(11, plain.SurnameCharacters[0].Strokes);
     }
 
     [Fact]

@@ -26,7 +26,7 @@ public static class UnihanStrokeData
     public readonly record struct Entry(
         int Normal,          // K_TotalStrokes（原本の画数）
         int? Kangxi,         // 康熙部首画数
-        int? Radical,        // 部首画数
+        int? Radical,        // 部首番号（康熙部首）
         int? Residual        // 残余画数
     );
 
