@@ -5,9 +5,11 @@
  * one, and answers on http://<host>:<port>/ the two endpoints that FortuneKit.LocalAi.LlamaServerHost calls:
  *   GET  /health               -> {"status":"ok"}
  *   POST /v1/chat/completions  -> an OpenAI-style reply whose content is the last user message.
- * It generates nothing. It ends when its standard input closes (its parent ended) or it is killed.
+ * It generates nothing. Its HTTP is minimal: one request per connection, bodies by Content-Length.
+ * It ends when its standard input closes (its parent ended) or it is killed.
  */
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -37,8 +39,7 @@ if (model is null || !File.Exists(model) || !HasGgufMagic(model))
     return 1;
 }
 
-using var listener = new HttpListener();
-listener.Prefixes.Add($"http://{host}:{port}/");
+var listener = new TcpListener(IPAddress.TryParse(host, out var address) ? address : IPAddress.Loopback, port);
 listener.Start();
 Console.Error.WriteLine($"server is listening on http://{host}:{port}");
 
@@ -54,30 +55,68 @@ new Thread(() =>
 
 while (true)
 {
-    var context = listener.GetContext();
-    try
+    var client = await listener.AcceptTcpClientAsync();
+    _ = Task.Run(() => ServeAsync(client));
+}
+
+static async Task ServeAsync(TcpClient client)
+{
+    using (client)
     {
-        Answer(context);
-    }
-    catch (Exception ex) when (ex is JsonException or InvalidOperationException or KeyNotFoundException)
-    {
-        Reply(context.Response, 400, new JsonObject { ["error"] = new JsonObject { ["code"] = 400, ["message"] = ex.Message } });
+        try
+        {
+            var stream = client.GetStream();
+            var head = new List<byte>();
+            while (head.Count < 4 || !head[^4..].SequenceEqual("\r\n\r\n"u8.ToArray()))
+            {
+                var b = stream.ReadByte();
+                if (b < 0) return;
+                head.Add((byte)b);
+            }
+
+            var lines = Encoding.ASCII.GetString(head.ToArray()).Split("\r\n");
+            var requestLine = lines[0].Split(' ');
+            var length = lines.Skip(1)
+                .Select(line => line.Split(':', 2))
+                .Where(pair => pair.Length == 2 && pair[0].Trim().Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
+                .Select(pair => int.Parse(pair[1].Trim()))
+                .FirstOrDefault();
+            var body = new byte[length];
+            await stream.ReadExactlyAsync(body);
+
+            var (status, json) = Answer(requestLine[0], requestLine[1].Split('?')[0], body);
+            var bytes = Encoding.UTF8.GetBytes(json.ToJsonString());
+            var reason = status switch { 200 => "OK", 404 => "Not Found", _ => "Bad Request" };
+            var header = $"HTTP/1.1 {status} {reason}\r\nContent-Type: application/json; charset=utf-8\r\n" +
+                         $"Content-Length: {bytes.Length}\r\nConnection: close\r\n\r\n";
+            await stream.WriteAsync(Encoding.ASCII.GetBytes(header));
+            await stream.WriteAsync(bytes);
+        }
+        catch (IOException)
+        {
+            // The client went away.
+        }
     }
 }
 
-static void Answer(HttpListenerContext context)
+static (int Status, JsonNode Json) Answer(string method, string path, byte[] body)
 {
-    var request = context.Request;
-    switch (request.HttpMethod, request.Url!.AbsolutePath)
+    switch (method, path)
     {
         case ("GET", "/health"):
-            Reply(context.Response, 200, new JsonObject { ["status"] = "ok" });
-            break;
+            return (200, new JsonObject { ["status"] = "ok" });
         case ("POST", "/v1/chat/completions"):
-            var body = JsonNode.Parse(request.InputStream)!;
-            var lastUser = body["messages"]!.AsArray()
-                .LastOrDefault(m => (string?)m!["role"] == "user")?["content"]?.GetValue<string>() ?? "";
-            Reply(context.Response, 200, new JsonObject
+            string lastUser;
+            try
+            {
+                var messages = JsonNode.Parse(body)?["messages"] as JsonArray ?? throw new JsonException("'messages' is required");
+                lastUser = messages.LastOrDefault(m => m?["role"]?.GetValue<string>() == "user")?["content"]?.GetValue<string>() ?? "";
+            }
+            catch (Exception ex) when (ex is JsonException or InvalidOperationException)
+            {
+                return (400, Error(400, ex.Message));
+            }
+            return (200, new JsonObject
             {
                 ["object"] = "chat.completion",
                 ["model"] = "stand-in",
@@ -88,22 +127,13 @@ static void Answer(HttpListenerContext context)
                     ["message"] = new JsonObject { ["role"] = "assistant", ["content"] = lastUser },
                 }),
             });
-            break;
         default:
-            Reply(context.Response, 404, new JsonObject { ["error"] = new JsonObject { ["code"] = 404, ["message"] = "File Not Found" } });
-            break;
+            return (404, Error(404, "File Not Found"));
     }
 }
 
-static void Reply(HttpListenerResponse response, int status, JsonNode json)
-{
-    var bytes = Encoding.UTF8.GetBytes(json.ToJsonString());
-    response.StatusCode = status;
-    response.ContentType = "application/json; charset=utf-8";
-    response.ContentLength64 = bytes.Length;
-    response.OutputStream.Write(bytes);
-    response.Close();
-}
+static JsonObject Error(int code, string message) =>
+    new() { ["error"] = new JsonObject { ["code"] = code, ["message"] = message } };
 
 static bool HasGgufMagic(string path)
 {

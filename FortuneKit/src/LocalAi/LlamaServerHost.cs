@@ -1,8 +1,8 @@
 using System.Diagnostics;
 using System.Globalization;
 using System.Net;
-using System.Net.Http.Json;
 using System.Net.Sockets;
+using System.Text;
 using System.Text.Json;
 
 namespace FortuneKit.LocalAi;
@@ -73,7 +73,8 @@ public sealed class LlamaServerHost : IDisposable
             max_tokens = maxTokens,
             stream = false,
         };
-        using var response = await http.PostAsJsonAsync("v1/chat/completions", body, cancellationToken).ConfigureAwait(false);
+        using var content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json");
+        using var response = await http.PostAsync("v1/chat/completions", content, cancellationToken).ConfigureAwait(false);
         if (!response.IsSuccessStatusCode)
         {
             var detail = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
@@ -124,7 +125,8 @@ public sealed class LlamaServerHost : IDisposable
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
 
-            var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/"), Timeout = RequestTimeout };
+            // The server is on loopback: no proxy from the environment applies.
+            var http = new HttpClient(new SocketsHttpHandler { UseProxy = false }) { BaseAddress = new Uri($"http://127.0.0.1:{port}/"), Timeout = RequestTimeout };
             _http = http;
             await WaitUntilHealthyAsync(process, http, cancellationToken).ConfigureAwait(false);
             return http;

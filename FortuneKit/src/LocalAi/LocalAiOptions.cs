@@ -13,19 +13,18 @@ public sealed record LocalAiOptions(
     string ModelSha256,
     long ModelBytes)
 {
-    /// <summary>アプリのデータフォルダ（%LOCALAPPDATA%\{AppFolderName}）に置く既定のモデルファイル。ダウンロード先もここ。</summary>
-    public string DefaultModelPath => Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-        AppFolderName,
-        ExpectedModelFile);
-
-    /// <summary>モデルファイルの場所：ModelFileEnvVar の値があればそれ、無ければ DefaultModelPath。</summary>
+    /// <summary>
+    /// モデルファイルの場所：ModelFileEnvVar の値があればそれ、無ければアプリのデータフォルダ
+    /// （%LOCALAPPDATA%\{AppFolderName}）の ExpectedModelFile。ホストはここを探し、ダウンロードもここへ保存する。
+    /// </summary>
     public string ModelFilePath
     {
         get
         {
             var fromEnv = Environment.GetEnvironmentVariable(ModelFileEnvVar);
-            return string.IsNullOrWhiteSpace(fromEnv) ? DefaultModelPath : fromEnv.Trim();
+            return string.IsNullOrWhiteSpace(fromEnv)
+                ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), AppFolderName, ExpectedModelFile)
+                : fromEnv.Trim();
         }
     }
 
