@@ -2,6 +2,7 @@
 // The element tree: every node measures its height for a width, splits itself to fit a height
 // (head on this page, rest on the next) and draws itself into a rectangle.
 using System.Globalization;
+using System.Text;
 using System.Xml.Linq;
 using PdfSharp.Drawing;
 using QuestPDF.Infrastructure;
@@ -335,9 +336,9 @@ internal sealed class TextNode : Node
         var node = new TextNode { Style = Style, Center = Center };
         for (var k = from; k < to; k++)
         {
-            var text = g[k].Text;
-            while (k + 1 < to && g[k + 1].Run == g[k].Run) text += g[++k].Text;
-            node.Runs.Add(new TextRun(text, null) { Style = Runs[g[k].Run].Style });
+            var text = new StringBuilder(g[k].Text);
+            while (k + 1 < to && g[k + 1].Run == g[k].Run) text.Append(g[++k].Text);
+            node.Runs.Add(new TextRun(text.ToString(), null) { Style = Runs[g[k].Run].Style });
         }
         return node;
     }

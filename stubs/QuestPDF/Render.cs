@@ -14,13 +14,14 @@ internal sealed class Ctx
 {
     public int Page, Total;
     public XGraphics? G;
+    private static readonly XPdfFontOptions Unicode = new(PdfFontEncoding.Unicode);
     private readonly Dictionary<(int, double), XFont> fonts = [];
 
     public XFont Font(TextStyle s)
     {
         var key = (s.FontWeight, s.EmSize);
         if (!fonts.TryGetValue(key, out var font))
-            fonts[key] = font = new XFont(FontRegistry.Family(s.FontWeight), s.EmSize, XFontStyleEx.Regular);
+            fonts[key] = font = new XFont(FontRegistry.Family(s.FontWeight), s.EmSize, XFontStyleEx.Regular, Unicode);
         return font;
     }
 
