@@ -28,14 +28,14 @@ internal sealed class FontRegistry : IFontResolver
     private static XGraphics? measure;
     private static bool installed;
 
-    private static readonly string[] KnownFiles =
-    [
-        "/usr/share/fonts/opentype/ipaexfont-mincho/ipaexm.ttf",
-        "/usr/share/fonts/truetype/ipaexfont-mincho/ipaexm.ttf",
-        "/usr/share/fonts/truetype/bizud-mincho/BIZUDMincho-Regular.ttf",
-        "/usr/share/fonts/opentype/ipafont-mincho/ipam.ttf",
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), "yumin.ttf"),
-    ];
+    private static IEnumerable<string> KnownFiles()
+    {
+        yield return "/usr/share/fonts/opentype/ipaexfont-mincho/ipaexm.ttf";
+        yield return "/usr/share/fonts/truetype/bizud-mincho/BIZUDMincho-Regular.ttf";
+        yield return "/usr/share/fonts/opentype/ipafont-mincho/ipam.ttf";
+        var windows = Environment.GetFolderPath(Environment.SpecialFolder.Fonts);
+        if (windows.Length > 0) yield return Path.Combine(windows, "yumin.ttf");
+    }
 
     public static string Family(int weight) => Prefix + weight;
 
@@ -59,7 +59,7 @@ internal sealed class FontRegistry : IFontResolver
                 installed = true;
             }
             if (Faces.Count > 0) return;
-            var file = KnownFiles.FirstOrDefault(File.Exists) ?? FindJapaneseFont()
+            var file = KnownFiles().FirstOrDefault(File.Exists) ?? FindJapaneseFont()
                 ?? throw new InvalidOperationException(
                     "No font registered and no Japanese TrueType font found; install fonts-ipaexfont-mincho (Debian) or register one with FontManager.RegisterFont.");
             Faces.Add((400, File.ReadAllBytes(file)));
