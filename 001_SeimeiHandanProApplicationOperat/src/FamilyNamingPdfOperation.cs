@@ -1,11 +1,6 @@
 using System.Collections.Generic;
 using System.Text.Json;
 using FortuneKit.Application.Operations;
-using FortuneKit.Application.Validation;
-using SeimeiHandanPro.Rulesets.Name;
-using SeimeiHandanPro.Rulesets.Pdf;
-using SeimeiHandanPro.Rulesets.Pdf.Sections;
-using SeimeiHandanPro.Rulesets.Profiles;
 
 namespace SeimeiHandanPro.Application.Operations;
 

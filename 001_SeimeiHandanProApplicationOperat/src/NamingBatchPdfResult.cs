@@ -1,10 +1,6 @@
 using System.Text.Json;
 using FortuneKit.Application.Operations;
-using FortuneKit.Application.Validation;
 using SeimeiHandanPro.Core.Services;
-using SeimeiHandanPro.Rulesets.Pdf;
-using SeimeiHandanPro.Rulesets.Pdf.Sections;
-using SeimeiHandanPro.Rulesets.Profiles;
 
 namespace SeimeiHandanPro.Application.Operations;
 

@@ -34,11 +34,11 @@ public static class PrepSheetContentBuilder
                 Status: appointment.Status,
                 Memo: appointment.Memo,
                 Chart: null,
-                StatusLine: null,
-                PreviousReadingSummary: null,
-                PreviousPracticeNote: null,
-                FollowUpEvents: Array.Empty<SeimeiFollowUpEvent>(),
-                MatchNote: isAmbiguousMatch
+                CurrentStatusLine: null,
+                LastReadingSummary: null,
+                LastCockpitNoteSummary: null,
+                RecentEvents: Array.Empty<SeimeiFollowUpEvent>(),
+                UnmatchedReason: isAmbiguousMatch
                     ? "同姓同名の顧客が複数登録されているため、自動での命式突合を見送りました。顧客管理から対象者を確認し、必要であれば手動で鑑定を実行してください。"
                     : null);
         }
@@ -64,11 +64,11 @@ public static class PrepSheetContentBuilder
             Status: appointment.Status,
             Memo: appointment.Memo,
             Chart: chart,
-            StatusLine: statusLine,
-            PreviousReadingSummary: previous,
-            PreviousPracticeNote: practiceNote,
-            FollowUpEvents: days,
-            MatchNote: null);
+            CurrentStatusLine: statusLine,
+            LastReadingSummary: previous,
+            LastCockpitNoteSummary: practiceNote,
+            RecentEvents: days,
+            UnmatchedReason: null);
     }
 
     public static string BuildStatusLine(SeimeiChart chart)

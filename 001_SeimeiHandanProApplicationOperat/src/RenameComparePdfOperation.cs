@@ -1,9 +1,5 @@
 using FortuneKit.Application.Operations;
-using FortuneKit.Application.Validation;
 using SeimeiHandanPro.Core.Services;
-using SeimeiHandanPro.Rulesets.Pdf;
-using SeimeiHandanPro.Rulesets.Pdf.Sections;
-using SeimeiHandanPro.Rulesets.Profiles;
 
 namespace SeimeiHandanPro.Application.Operations;
 

@@ -3,7 +3,6 @@
  * and message.
  */
 using SeimeiHandanPro.Core.Domain;
-using SeimeiHandanPro.Rulesets.Catalog;
 using FortuneKit.Application.Operations;
 
 namespace SeimeiHandanPro.Application.Operations;
