@@ -13,7 +13,7 @@ using SeimeiHandanPro.Core.Domain;
 namespace SeimeiHandanPro.Text;
 
 /// <summary>
-/// 相性鑑定の解説文を生成する。個人の単票（<see cref="ReadingTextGenerator"/>）とは別系統で、
+/// 相性鑑定の解説文を生成する。個人の単票（<see cref="ProfessionalReadingTextGenerator"/>）とは別系統で、
 /// 五格相性スコア（<see cref="SeimeiCompatibilityResult"/>）と三才配置スコアを軸に組み立てる。
 /// </summary>
 public sealed class CompatibilityReadingTextGenerator : ICompatibilityReadingTextGenerator

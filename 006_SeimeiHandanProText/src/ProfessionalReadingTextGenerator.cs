@@ -115,7 +115,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
             // A blank Meaning yields an empty string instead of empty 〔〕 brackets.
             var meaning = string.IsNullOrWhiteSpace(g.Meaning) ? "" : "〔" + g.Meaning + "〕";
             // Any InYou value other than Yang prints 陰.
-            sb.AppendLine($"・{g.KindName}　{g.Strokes}画（{ReadingMaster.FortuneLabel(g.Fortune)}／五行＝{g.Element}・{(g.InYou == InYouKind.Yang ? "陽" : "陰")}）{meaning}");
+            sb.AppendLine($"・{g.KindName}　{g.Strokes}画（{ReadingMaster.FortuneLabel(g.Fortune)}／五行＝{g.Element}・{(g.InYou == InYouKind.陽 ? "陽" : "陰")}）{meaning}");
             sb.AppendLine($"　{ReadingMaster.GridRole(k)}。{ReadingMaster.GridTimeNote(k)}。");
         }
         // The overall line uses chart.TotalStrokes and chart.OverallFortune rather than the Total
@@ -156,7 +156,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
         // grid, and each of those lines is optional.
         AppendSuuriLine(sb, p, "人格");
         sb.AppendLine($"五行は{p.Element}（{ReadingMaster.ElementEssence(p.Element)}）、" +
-                      $"画数の陰陽は{(p.InYou == InYouKind.Yang ? "陽（奇数）" : "陰（偶数）")}です。" +
+                      $"画数の陰陽は{(p.InYou == InYouKind.陽 ? "陽（奇数）" : "陰（偶数）")}です。" +
                       $"{ReadingMaster.PersonCharacter(p.Fortune)}。");
         sb.AppendLine($"{ReadingMaster.FortuneAdvice(p.Fortune)}。");
         AppendBlank(sb);
@@ -226,14 +226,14 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
     }
 
     /// <summary>
-    /// Daikichi and Kichi share one sentence and Kyou and Daikyou share another. Any other Fortune
+    /// 大吉 and 吉 share one sentence and 凶 and 大凶 share another. Any other Fortune
     /// value falls through to the neutral sentence about differing schools.
     /// </summary>
     private static string LifeStageFlow(string stageName, Fortune fortune) => fortune switch
     {
-        Fortune.Daikichi or Fortune.Kichi => $"この時期は運気が安定しやすく、{stageName}が示す力を素直に活かしていけます",
-        Fortune.Hankichi => $"良い面と注意したい面が同居する時期です。{stageName}では無理をせず足元を固めると安定します",
-        Fortune.Kyou or Fortune.Daikyou => $"波が出やすい時期とされますが、これは決めつけではなく、{stageName}で健康・人間関係・基盤を丁寧に整える合図として読みます",
+        Fortune.大吉 or Fortune.吉 => $"この時期は運気が安定しやすく、{stageName}が示す力を素直に活かしていけます",
+        Fortune.半吉 => $"良い面と注意したい面が同居する時期です。{stageName}では無理をせず足元を固めると安定します",
+        Fortune.凶 or Fortune.大凶 => $"波が出やすい時期とされますが、これは決めつけではなく、{stageName}で健康・人間関係・基盤を丁寧に整える合図として読みます",
         _ => $"{stageName}の運気は流派により評価が分かれるため、傾向の目安としてお読みください",
     };
 
@@ -640,8 +640,8 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
         if (sequence.Count == 0) return "alternating";
         // Uniform sequences are caught first, including a one-element sequence, so anything
         // reaching the loop below has at least two entries of both kinds.
-        if (sequence.All(s => s == InYouKind.Yang)) return "yang-heavy";
-        if (sequence.All(s => s == InYouKind.Yin)) return "yin-heavy";
+        if (sequence.All(s => s == InYouKind.陽)) return "yang-heavy";
+        if (sequence.All(s => s == InYouKind.陰)) return "yin-heavy";
         var transitions = 0;
         for (int i = 1; i < sequence.Count; i++)
             if (sequence[i] != sequence[i - 1]) transitions++;

@@ -35,11 +35,11 @@ public static class ReadingMaster
     /// </summary>
     public static string GridRole(GridKind kind) => kind switch
     {
-        GridKind.Ten => "姓から受け継ぐ家系・ご先祖の土台（先天運）を示す格",
-        GridKind.Jin => "性格の核と人生の中心となる主運（中年期に強く働く）を示す格",
-        GridKind.Chi => "幼少期から青年期の基礎運と素質を示す格",
-        GridKind.Gai => "対人関係・社会での印象・外から見た人柄を示す格",
-        GridKind.Sou => "人生全体の総合運（とくに晩年の到達点）を示す格",
+        GridKind.Heaven => "姓から受け継ぐ家系・ご先祖の土台（先天運）を示す格",
+        GridKind.Person => "性格の核と人生の中心となる主運（中年期に強く働く）を示す格",
+        GridKind.Earth => "幼少期から青年期の基礎運と素質を示す格",
+        GridKind.Outer => "対人関係・社会での印象・外から見た人柄を示す格",
+        GridKind.Total => "人生全体の総合運（とくに晩年の到達点）を示す格",
         _ => "人生の一側面を示す格"
     };
 
@@ -48,11 +48,11 @@ public static class ReadingMaster
     /// </summary>
     public static string GridTimeNote(GridKind kind) => kind switch
     {
-        GridKind.Ten => "天格は単独で吉凶を強く左右するより、人格や総格と組み合わせて家系の傾向として読みます",
-        GridKind.Jin => "人格は五格のなかで最も重視され、その人の性質・才能・中年期の運の中心になります",
-        GridKind.Chi => "地格はとくに生まれてから青年期にかけての運勢と、家庭運・健康の素地に表れやすい部分です",
-        GridKind.Gai => "外格は周囲との縁・第一印象・社会的な立ち回りに表れ、人格を外側から支えます",
-        GridKind.Sou => "総格は中年以降から晩年にかけて影響を強め、人生の総決算を示します",
+        GridKind.Heaven => "天格は単独で吉凶を強く左右するより、人格や総格と組み合わせて家系の傾向として読みます",
+        GridKind.Person => "人格は五格のなかで最も重視され、その人の性質・才能・中年期の運の中心になります",
+        GridKind.Earth => "地格はとくに生まれてから青年期にかけての運勢と、家庭運・健康の素地に表れやすい部分です",
+        GridKind.Outer => "外格は周囲との縁・第一印象・社会的な立ち回りに表れ、人格を外側から支えます",
+        GridKind.Total => "総格は中年以降から晩年にかけて影響を強め、人生の総決算を示します",
         _ => "それぞれの時期の運勢の目安としてお読みください"
     };
 
@@ -61,12 +61,12 @@ public static class ReadingMaster
     /// </summary>
     public static string FortuneTone(Fortune fortune) => fortune switch
     {
-        Fortune.DaiKichi => "とても安定した良い配置で、その格が示す力が素直に発揮されやすい傾向です",
-        Fortune.Kichi => "落ち着いた良い配置で、努力が実を結びやすい傾向です",
-        Fortune.HanKichi => "良い面と注意したい面が同居する配置で、扱い方しだいで活きてくる傾向です",
-        Fortune.Kyou => "注意を要する配置ですが、自覚して整えることで弱点を補いやすくなります",
-        Fortune.DaiKyou => "課題が出やすい配置とされますが、これは運命の決めつけではなく、丁寧に手をかけるべき部分の目印として読みます",
-        Fortune.Neutral => "流派により評価が分かれる配置のため、傾向の目安としてお読みください",
+        Fortune.大吉 => "とても安定した良い配置で、その格が示す力が素直に発揮されやすい傾向です",
+        Fortune.吉 => "落ち着いた良い配置で、努力が実を結びやすい傾向です",
+        Fortune.半吉 => "良い面と注意したい面が同居する配置で、扱い方しだいで活きてくる傾向です",
+        Fortune.凶 => "注意を要する配置ですが、自覚して整えることで弱点を補いやすくなります",
+        Fortune.大凶 => "課題が出やすい配置とされますが、これは運命の決めつけではなく、丁寧に手をかけるべき部分の目印として読みます",
+        Fortune.未確定 => "流派により評価が分かれる配置のため、傾向の目安としてお読みください",
         _ => "傾向の目安としてお読みください"
     };
 
@@ -75,12 +75,12 @@ public static class ReadingMaster
     /// </summary>
     public static string FortuneLabel(Fortune fortune) => fortune switch
     {
-        Fortune.DaiKichi => "大吉数",
-        Fortune.Kichi => "吉数",
-        Fortune.HanKichi => "半吉数",
-        Fortune.Kyou => "凶数",
-        Fortune.DaiKyou => "大凶数",
-        Fortune.Neutral => "中立の数",
+        Fortune.大吉 => "大吉数",
+        Fortune.吉 => "吉数",
+        Fortune.半吉 => "半吉数",
+        Fortune.凶 => "凶数",
+        Fortune.大凶 => "大凶数",
+        Fortune.未確定 => "中立の数",
         _ => "数"
     };
 
@@ -90,9 +90,9 @@ public static class ReadingMaster
     /// </summary>
     public static string FortuneAdvice(Fortune fortune) => fortune switch
     {
-        Fortune.DaiKichi or Fortune.Kichi => "この良さを土台に、得意な場を選んで力を伸ばすと運が回りやすくなります",
-        Fortune.HanKichi => "良い面を伸ばし、波が出やすい面では無理を避けて足元を固めると安定します",
-        Fortune.Kyou or Fortune.DaiKyou => "焦らず足元を固め、人の助けを素直に受け入れることが、弱点を強みへ変える近道です",
+        Fortune.大吉 or Fortune.吉 => "この良さを土台に、得意な場を選んで力を伸ばすと運が回りやすくなります",
+        Fortune.半吉 => "良い面を伸ばし、波が出やすい面では無理を避けて足元を固めると安定します",
+        Fortune.凶 or Fortune.大凶 => "焦らず足元を固め、人の助けを素直に受け入れることが、弱点を強みへ変える近道です",
         _ => "傾向を知ったうえで、自分らしい選択を重ねていくことが大切です"
     };
 
@@ -101,8 +101,8 @@ public static class ReadingMaster
      */
     public static string SuuriIntro(Fortune fortune) => fortune switch
     {
-        Fortune.DaiKichi or Fortune.Kichi => "この数が示すのは",
-        Fortune.HanKichi => "この数には",
+        Fortune.大吉 or Fortune.吉 => "この数が示すのは",
+        Fortune.半吉 => "この数には",
         _ => "この数は"
     };
 
@@ -162,12 +162,12 @@ public static class ReadingMaster
     /// </summary>
     public static string SansaiTone(Fortune fortune) => fortune switch
     {
-        Fortune.DaiKichi => "天・人・地の三才が互いに支え合う、土台の安定した良い配置です",
-        Fortune.Kichi => "三才の巡りがおおむね整い、努力が形になりやすい配置です",
-        Fortune.HanKichi => "三才に良い流れと滞りやすい流れが混じる配置で、無理をしない時期の見極めが鍵になります",
-        Fortune.Kyou => "三才の巡りに摩擦があり、基礎運に波が出やすい配置とされます。土台づくりを丁寧に行うと安定します",
-        Fortune.DaiKyou => "三才の相剋が強く出やすい配置とされますが、これは決めつけではなく、健康・人間関係・足元を大切にする合図として読みます",
-        Fortune.Neutral => "三才の評価は流派差があるため、傾向の目安としてお読みください",
+        Fortune.大吉 => "天・人・地の三才が互いに支え合う、土台の安定した良い配置です",
+        Fortune.吉 => "三才の巡りがおおむね整い、努力が形になりやすい配置です",
+        Fortune.半吉 => "三才に良い流れと滞りやすい流れが混じる配置で、無理をしない時期の見極めが鍵になります",
+        Fortune.凶 => "三才の巡りに摩擦があり、基礎運に波が出やすい配置とされます。土台づくりを丁寧に行うと安定します",
+        Fortune.大凶 => "三才の相剋が強く出やすい配置とされますが、これは決めつけではなく、健康・人間関係・足元を大切にする合図として読みます",
+        Fortune.未確定 => "三才の評価は流派差があるため、傾向の目安としてお読みください",
         _ => "三才の巡りを傾向の目安としてお読みください"
     };
 
@@ -176,9 +176,9 @@ public static class ReadingMaster
     /// </summary>
     public static string InYouTone(Fortune fortune) => fortune switch
     {
-        Fortune.DaiKichi or Fortune.Kichi => "陽（奇数）と陰（偶数）が程よく交ざり、気の巡りがよく、内外のバランスが取れた並びです",
-        Fortune.HanKichi => "陰陽の並びにやや偏りがありますが、自覚して補い合うことで気の流れを整えやすい並びです",
-        Fortune.Kyou or Fortune.DaiKyou => "陰陽が一方に偏った並びで、勢いはあるものの気の巡りが片寄りやすいとされます。緩急をつける意識が安定につながります",
+        Fortune.大吉 or Fortune.吉 => "陽（奇数）と陰（偶数）が程よく交ざり、気の巡りがよく、内外のバランスが取れた並びです",
+        Fortune.半吉 => "陰陽の並びにやや偏りがありますが、自覚して補い合うことで気の流れを整えやすい並びです",
+        Fortune.凶 or Fortune.大凶 => "陰陽が一方に偏った並びで、勢いはあるものの気の巡りが片寄りやすいとされます。緩急をつける意識が安定につながります",
         _ => "陰陽の並びを傾向の目安としてお読みください"
     };
 
@@ -192,8 +192,8 @@ public static class ReadingMaster
         if (sequence.Count == 0) return "陰陽の並びの情報が得られませんでした";
 
         // allYou is tested before allIn, and each call reads the whole list.
-        bool allYou = sequence.All(s => s == InYouKind.You);
-        bool allIn = sequence.All(s => s == InYouKind.In);
+        bool allYou = sequence.All(s => s == InYouKind.陽);
+        bool allIn = sequence.All(s => s == InYouKind.陰);
         if (allYou) return "すべての文字が陽（奇数画）で、勢いと行動力に富む一方、押しの強さが出やすい並びです";
         if (allIn) return "すべての文字が陰（偶数画）で、落ち着きと粘りがある一方、内にこもりやすい並びです";
 
@@ -219,11 +219,11 @@ public static class ReadingMaster
     /// </summary>
     public static string PersonCharacter(Fortune fortune) => fortune switch
     {
-        Fortune.DaiKichi => "芯がしっかりして人をまとめる力があり、周囲から自然と信頼を集めやすい気質です",
-        Fortune.Kichi => "まじめで安定感があり、地道な努力を続けられる誠実な気質です",
-        Fortune.HanKichi => "感受性が豊かで多面的な魅力を持つ一方、気分の波が出やすい面もある、振れ幅のある気質です",
-        Fortune.Kyou => "内に強い思いを秘めるタイプで、自分のペースを大切にすると持ち味が活きやすい気質です",
-        Fortune.DaiKyou => "独自の感性と粘り強さを持つ一方、無理を抱え込みやすいので、人に頼る習慣が支えになる気質です",
+        Fortune.大吉 => "芯がしっかりして人をまとめる力があり、周囲から自然と信頼を集めやすい気質です",
+        Fortune.吉 => "まじめで安定感があり、地道な努力を続けられる誠実な気質です",
+        Fortune.半吉 => "感受性が豊かで多面的な魅力を持つ一方、気分の波が出やすい面もある、振れ幅のある気質です",
+        Fortune.凶 => "内に強い思いを秘めるタイプで、自分のペースを大切にすると持ち味が活きやすい気質です",
+        Fortune.大凶 => "独自の感性と粘り強さを持つ一方、無理を抱え込みやすいので、人に頼る習慣が支えになる気質です",
         _ => "その人らしい個性を備えた気質です"
     };
 
@@ -245,8 +245,8 @@ public static class ReadingMaster
     /// </summary>
     public static string Wealth(Fortune totalFortune) => totalFortune switch
     {
-        Fortune.DaiKichi or Fortune.Kichi => "総格が良く、堅実に蓄える素地があります。本業の評価を上げ、収入の柱を太くすると財運が安定します",
-        Fortune.HanKichi => "収入に波が出やすい面があるので、固定費の見直しと貯蓄の仕組み化を先に整えると安定します",
+        Fortune.大吉 or Fortune.吉 => "総格が良く、堅実に蓄える素地があります。本業の評価を上げ、収入の柱を太くすると財運が安定します",
+        Fortune.半吉 => "収入に波が出やすい面があるので、固定費の見直しと貯蓄の仕組み化を先に整えると安定します",
         _ => "大きな勝負より本業の安定を柱に据え、無理のない範囲で堅く積み上げると足元が固まります"
     };
 
@@ -268,8 +268,8 @@ public static class ReadingMaster
     /// </summary>
     public static string Social(Fortune outerFortune) => outerFortune switch
     {
-        Fortune.DaiKichi or Fortune.Kichi => "人当たりがよく縁に恵まれやすい外運で、周囲の助けを得て物事を進めやすい傾向です",
-        Fortune.HanKichi => "人付き合いに好不調の波が出やすい外運で、合う相手とじっくり縁を育てると安定します",
+        Fortune.大吉 or Fortune.吉 => "人当たりがよく縁に恵まれやすい外運で、周囲の助けを得て物事を進めやすい傾向です",
+        Fortune.半吉 => "人付き合いに好不調の波が出やすい外運で、合う相手とじっくり縁を育てると安定します",
         _ => "対人面で気疲れしやすい外運ですが、無理に広げず信頼できる少数と深く付き合うと心が安定します"
     };
 
@@ -279,10 +279,10 @@ public static class ReadingMaster
     public static string ProfileNote(CalculationProfile profile)
     {
         // Each setting is compared with a single enum value, and every other value takes the
-        // second wording. For example, any GlyphStyle other than Traditional is described as 新字体.
-        string glyph = profile.GlyphStyle == GlyphStyleMode.Traditional ? "旧字体・正字" : "新字体";
-        string radical = profile.RadicalStroke == RadicalStrokeMode.Kangxi ? "部首を康熙字典の独立画数で数える本流の数え方" : "部首を通常の字形画数で数える数え方";
-        string reisu = profile.Reisu == ReisuMode.With ? "霊数（添え画）あり" : "霊数なし";
+        // second wording. For example, any GlyphStyle other than Kyujitai is described as 新字体.
+        string glyph = profile.GlyphStyle == GlyphStyleMode.Kyujitai ? "旧字体・正字" : "新字体";
+        string radical = profile.RadicalStroke == RadicalStrokeMode.KangxiIndependent ? "部首を康熙字典の独立画数で数える本流の数え方" : "部首を通常の字形画数で数える数え方";
+        string reisu = profile.Reisu == ReisuMode.Enabled ? "霊数（添え画）あり" : "霊数なし";
         string gaikaku = profile.Gaikaku == GaikakuMode.TotalMinusPerson ? "外格＝総格−人格" : "外格＝姓頭＋名尾";
         // The display name is quoted and followed by the four parts in fixed order (glyph,
         // radical, reisu, gaikaku), joined by ・. The caveat about differing schools is always

@@ -5,7 +5,6 @@
  * entry key, such as "カ-echo". Static fields are set in the order they appear, so the seed arrays
  * must stay above the list built from them.
  */
-using SeimeiHandanPro.Core.Models;
 
 namespace SeimeiHandanPro.Text.Library;
 
