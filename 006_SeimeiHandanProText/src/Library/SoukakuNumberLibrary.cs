@@ -29,7 +29,7 @@ public static class SoukakuNumberLibrary
             var parts = new List<string>
             {
                 $"総格{n}画は{e.FortuneLabel}の数で、「{e.Meaning}」とされます。",
-                $"総合運として見ると、{e.Overview}。",
+                $"総合運として見ると、{ReadingMaster.FortuneTone(e.Fortune)}。",
                 $"晩年期にかけては、{ReadingMaster.Wealth(e.Fortune)}。",
                 $"人生の集大成に向けては、{e.Caution}が、総格{n}の巡りを実らせる鍵になります。",
                 $"{ReadingMaster.FortuneAdvice(e.Fortune)}。",
