@@ -7,13 +7,8 @@ namespace SeimeiHandanPro.Tests;
 
 public sealed class LicensingTests : IDisposable
 {
-    // The product's public key as App.ConfigureServices passes it (copied from
-    // 001 SeimeiHandanLicensing.PublicKeyPem; it is public).
-    private const string ProductPublicKeyPem =
-        "-----BEGIN PUBLIC KEY-----\n" +
-        "MFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAE9PEY2gKOo+ke3sn+CPOdoB5mNPtm\n" +
-        "xe13Ts1YAoVRbMPWnmVywId1nSNG2GRZ1MT597MbAip2xDUeXVS3LfJ4SA==\n" +
-        "-----END PUBLIC KEY-----\n";
+    // The product's public key as App.ConfigureServices passes it.
+    private const string ProductPublicKeyPem = SeimeiHandanPro.Application.Licensing.SeimeiHandanLicensing.PublicKeyPem;
 
     private readonly string _dir = Directory.CreateTempSubdirectory("licensing-tests-").FullName;
     private readonly LicenseService _service = new();
