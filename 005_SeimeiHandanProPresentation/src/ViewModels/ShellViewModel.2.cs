@@ -415,9 +415,6 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         StatusMessage = $"顧客「{target.DisplayName}」を削除しました。";
     }
 
-    [RelayCommand]
-    private void Navigate(AppScreen screen) => SelectedScreen = screen;
-
     /// <summary>
     /// 学習モード：AIアシスタント画面へ遷移し、質問を入力欄へ入れて参考回答を生成する。
     /// </summary>

@@ -340,14 +340,6 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     [ObservableProperty]
     private ChartPresenter? _presenter;
 
-    /// <summary>
-    /// These last computed results stay null until a chart or compatibility reading has been
-    /// computed.
-    /// </summary>
-    private SeimeiChart? _lastChart;
-
-    private SeimeiCompatibilityResult? _lastCompatibility;
-
     private readonly ExecuteReadingUseCase _executeReading;
 
     private readonly GetRuleSetsUseCase _getRuleSets;
