@@ -837,34 +837,34 @@ public partial class App : System.Windows.Application
         var normalized = screen.ToLowerInvariant();
         shell.SelectedScreen = normalized switch
         {
-            "diagnostics" or "first-run" => AppScreen.Diagnostics,
+            "diagnostics" or "first-run" => AppScreen.FirstRunDiagnostics,
             "activation" or "manual-activation" => AppScreen.ManualActivation,
             "dashboard" => AppScreen.Dashboard,
-            "customers" or "customer" => AppScreen.Customers,
-            "intake" => AppScreen.Intake,
-            "workbench" or "gokaku" or "chart" => AppScreen.Workbench,
-            "details" => AppScreen.DetailsTab,
-            "sansai" or "inyou" or "fortune" => AppScreen.FortuneTab,
+            "customers" or "customer" => AppScreen.CustomerManagement,
+            "intake" => AppScreen.IntakeExecution,
+            "workbench" or "gokaku" or "chart" => AppScreen.ChartWorkbench,
+            "details" => AppScreen.ChartDetails,
+            "sansai" or "inyou" or "fortune" => AppScreen.SansaiInYou,
             "naming" => AppScreen.Naming,
             "business" or "company" or "businessname" => AppScreen.BusinessName,
-            "dictionary" or "kikkyo81" or "suuri" => AppScreen.Dictionary,
+            "dictionary" or "kikkyo81" or "suuri" => AppScreen.Kikkyo81Dictionary,
             "learning" or "learn" or "study" or "explain" => AppScreen.Learning,
             "comparison" or "ruleset" => AppScreen.RuleSetComparison,
             "compatibility" => AppScreen.Compatibility,
-            "editor" or "reading-editor" => AppScreen.ReadingEditor,
-            "pdf" => AppScreen.Pdf,
+            "editor" or "reading-editor" => AppScreen.ReadingTextEditor,
+            "pdf" => AppScreen.PdfReport,
             "ruleset-settings" => AppScreen.RuleSetSettings,
-            "master-data" or "master" => AppScreen.MasterData,
+            "master-data" or "master" => AppScreen.MasterDataManagement,
             "practice" or "tools" or "appointments" => AppScreen.Practice,
-            "assistant" or "ai-assistant" or "ai" or "chat" => AppScreen.Assistant,
+            "assistant" or "ai-assistant" or "ai" or "chat" => AppScreen.AiAssistant,
             "social-post" or "social" or "sns" => AppScreen.SocialPost,
             "settings" => AppScreen.Settings,
             "studio" or "layout" or "report-studio" => AppScreen.ReportStudio,
-            "bunko" or "library" => AppScreen.Bunko,
-            "cockpit" or "live-cockpit" or "live" => AppScreen.Cockpit,
-            "mail-pack" or "mail-reading-pack" or "mail" => AppScreen.MailPack,
+            "bunko" or "library" => AppScreen.LibraryViewer,
+            "cockpit" or "live-cockpit" or "live" => AppScreen.LiveCockpit,
+            "mail-pack" or "mail-reading-pack" or "mail" => AppScreen.MailReadingPack,
             "presentation-mode" or "present" or "presentation" => AppScreen.PresentationMode,
-            _ => AppScreen.Workbench
+            _ => AppScreen.ChartWorkbench
         };
     }
 
@@ -2429,7 +2429,7 @@ public partial class App : System.Windows.Application
             NavHasLearning = shell.NavItems.Any(n => n.Screen == AppScreen.Learning),
             LearningHeadline = shell.LearningHeadline,
             NavHasBusinessName = shell.NavItems.Any(n => n.Screen == AppScreen.BusinessName),
-            NavHasKikkyo81 = shell.NavItems.Any(n => n.Screen == AppScreen.Dictionary),
+            NavHasKikkyo81 = shell.NavItems.Any(n => n.Screen == AppScreen.Kikkyo81Dictionary),
 
             ReadingLength = (preview ?? string.Empty).Length,
             ReadingSectionCount = (preview ?? string.Empty).Split('【').Length - 1,

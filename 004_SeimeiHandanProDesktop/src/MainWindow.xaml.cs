@@ -128,11 +128,11 @@ public partial class MainWindow : FluentWindow
 
     private FrameworkElement ResolveView(AppScreen screen)
     {
-        // 詳細（ChartDetails）はチャート画面，結果比較（ResultComparison）はルールセット設定画面のタブとして同居させる。
+        // 詳細（ChartDetails）はチャート画面，マスタ管理（MasterDataManagement）はルールセット設定画面のタブとして同居させる。
         var key = screen switch
         {
-            AppScreen.ChartDetails => AppScreen.Chart,
-            AppScreen.ResultComparison => AppScreen.RuleSetSettings,
+            AppScreen.ChartDetails => AppScreen.ChartWorkbench,
+            AppScreen.MasterDataManagement => AppScreen.RuleSetSettings,
             _ => screen,
         };
 
@@ -147,16 +147,16 @@ public partial class MainWindow : FluentWindow
         // key, so each such screen gets its own dashboard instance.
         var view = key switch
         {
-            AppScreen.FirstRun => (FrameworkElement)new FirstRunView(),
-            AppScreen.Activation => new ActivationView(),
+            AppScreen.FirstRunDiagnostics => (FrameworkElement)new FirstRunView(),
+            AppScreen.ManualActivation => new ActivationView(),
             AppScreen.Dashboard => new DashboardView(),
-            AppScreen.Customers => new CustomersView(),
-            AppScreen.Intake => new IntakeView(),
-            AppScreen.Chart => new ChartWorkbenchView(),
+            AppScreen.CustomerManagement => new CustomersView(),
+            AppScreen.IntakeExecution => new IntakeView(),
+            AppScreen.ChartWorkbench => new ChartWorkbenchView(),
             AppScreen.SansaiInYou => new SansaiInYouView(),
             AppScreen.Naming => new NamingView(),
             AppScreen.BusinessName => new BusinessNameView(),
-            AppScreen.Kikkyo81 => new Kikkyo81DictionaryView(),
+            AppScreen.Kikkyo81Dictionary => new Kikkyo81DictionaryView(),
             AppScreen.Learning => new LearningView(),
             AppScreen.RuleSetComparison => new RuleSetComparisonView(),
             AppScreen.Compatibility => new CompatibilityView(),

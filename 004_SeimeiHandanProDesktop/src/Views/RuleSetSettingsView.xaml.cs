@@ -20,6 +20,6 @@ public partial class RuleSetSettingsView : UserControl
     public void SelectTabFor(AppScreen screen)
     {
         // Only CrawlerManagement opens index 1; every other screen value opens index 0.
-        RuleSetTabs.SelectedIndex = screen == AppScreen.CrawlerManagement ? 1 : 0;
+        RuleSetTabs.SelectedIndex = screen == AppScreen.MasterDataManagement ? 1 : 0;
     }
 }

@@ -1,7 +1,7 @@
 namespace SeimeiHandanPro.Presentation.Navigation;
 
 /// <summary>ナビゲーションの1項目 — 画面・ラベル・グリフ</summary>
-public sealed record NavItem(AppScreen Screen, string Label, string Glyph);
+public sealed record NavItem(AppScreen Screen, string Label, string Glyph = "");
 
 /// <summary>画面閲覧ポリシー — Premium専用画面をFree版で閲覧不能にする判定(v3.0 spec 3 / 6章)</summary>
 public static class AppScreenPolicy

@@ -64,7 +64,7 @@ public sealed class ChartPresenter
             g.LookupNumber,
             g.Fortune.ToString(),
             SeimeiCodes.Kanji(g.Element),
-            g.InYou == InYouKind.Yang ? "陽○" : "陰●",
+            g.InYou == InYouKind.陽 ? "陽○" : "陰●",
             g.Meaning,
             g.Note)).ToArray();
 
@@ -75,7 +75,7 @@ public sealed class ChartPresenter
             g.LookupNumber,
             g.Fortune.ToString(),
             SeimeiCodes.Kanji(g.Element),
-            g.InYou == InYouKind.Yang ? "陽" : "陰",
+            g.InYou == InYouKind.陽 ? "陽" : "陰",
             g.Meaning,
             g.Kind == GridKind.Person,
             g.Kind == GridKind.Total)).ToArray();
@@ -185,11 +185,11 @@ public sealed class ChartPresenter
         // still produce text.
         string tone = g.Fortune switch
         {
-            Fortune.Greatest => "とても安定した運気で、持ち味が素直に発揮されやすい時期",
-            Fortune.Best => "落ち着いた良い運気で、努力が実を結びやすい時期",
-            Fortune.Good => "良い面と注意したい面が同居し、扱い方しだいで活きる時期",
-            Fortune.Attention => "波が出やすく、足元を固める意識が安定につながる時期",
-            Fortune.Attention2 => "課題が出やすいとされるが、丁寧に手をかける目印として読む時期",
+            Fortune.大吉 => "とても安定した運気で、持ち味が素直に発揮されやすい時期",
+            Fortune.吉 => "落ち着いた良い運気で、努力が実を結びやすい時期",
+            Fortune.半吉 => "良い面と注意したい面が同居し、扱い方しだいで活きる時期",
+            Fortune.凶 => "波が出やすく、足元を固める意識が安定につながる時期",
+            Fortune.大凶 => "課題が出やすいとされるが、丁寧に手をかける目印として読む時期",
             _ => "傾向の目安として読む時期",
         };
         // The stage role and the tone are joined into one sentence, e.g. role R with Fortune.Best
@@ -235,13 +235,13 @@ public sealed class ChartPresenter
             cells.Add(new InYouCell(
                 string.IsNullOrEmpty(c.Glyph) ? c.InputGlyph : c.Glyph,
                 c.Strokes,
-                c.InYou == InYouKind.Yang,
+                c.InYou == InYouKind.陽,
                 true));
         foreach (var c in chart.GivenCharacters)
             cells.Add(new InYouCell(
                 string.IsNullOrEmpty(c.Glyph) ? c.InputGlyph : c.Glyph,
                 c.Strokes,
-                c.InYou == InYouKind.Yang,
+                c.InYou == InYouKind.陽,
                 false));
         return cells;
     }
@@ -259,13 +259,13 @@ public sealed class ChartPresenter
 
     /// <summary>
     /// Builds a three-part label joined by "・"; each part is two-way, so any glyph style other than
-    /// Old is shown as 新字体.
+    /// Kyujitai is shown as 新字体.
     /// </summary>
     private static string RuleSetSignatureShort(CalculationProfile p)
     {
-        var glyph = p.GlyphStyle == GlyphStyleMode.Old ? "旧字体" : "新字体";
-        var radical = p.RadicalStroke == RadicalStrokeMode.Independent ? "部首独立" : "部首通常";
-        var reisu = p.Reisu == ReisuMode.Canceled ? "霊数あり" : "霊数なし";
+        var glyph = p.GlyphStyle == GlyphStyleMode.Kyujitai ? "旧字体" : "新字体";
+        var radical = p.RadicalStroke == RadicalStrokeMode.KangxiIndependent ? "部首独立" : "部首通常";
+        var reisu = p.Reisu == ReisuMode.Enabled ? "霊数あり" : "霊数なし";
         return $"{glyph}・{radical}・{reisu}";
     }
 
@@ -275,7 +275,7 @@ public sealed class ChartPresenter
     public static string SourceLabel(StrokeSource source) => source switch
     {
         StrokeSource.Bundled => "同梱",
-        StrokeSource.OldForm => "旧字体",
+        StrokeSource.Kyujitai => "旧字体",
         StrokeSource.Radical => "部首独立",
         StrokeSource.Kana => "かな",
         StrokeSource.Unihan => "Unihan",
@@ -316,13 +316,13 @@ public sealed class ChartPresenter
         return new CharacterRow(
             Position: $"{(isSurname ? "姓" : "名")}{idx + 1}",
             InputGlyph: c.InputGlyph,
-            DisplayGlyph: c.Glyph,
+            Glyph: c.Glyph,
             Strokes: c.Strokes,
             Element: c.IsUnknown ? "—" : SeimeiCodes.Kanji(c.Element),
-            InYou: c.IsUnknown ? "—" : (c.InYou == InYouKind.Yang ? "陽○" : "陰●"),
+            InYou: c.IsUnknown ? "—" : (c.InYou == InYouKind.陽 ? "陽○" : "陰●"),
             Source: SourceLabel(c.Source),
             SourceNote: BuildSourceNote(c),
-            Unknown: c.IsUnknown,
+            IsUnknown: c.IsUnknown,
             Variants: variants);
     }
 }

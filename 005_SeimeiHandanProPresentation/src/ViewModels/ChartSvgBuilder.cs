@@ -142,7 +142,7 @@ public static class ChartSvgBuilder
         var chart = p.Chart;
         // The index in this array is both the position slot and the lookup key for edges, so every
         // edge's From and To must be one of these five kinds.
-        GridKind[] order = { GridKind.Tenkaku, GridKind.Jinkaku, GridKind.Chikaku, GridKind.Soukaku, GridKind.Gaikaku };
+        GridKind[] order = { GridKind.Heaven, GridKind.Person, GridKind.Earth, GridKind.Total, GridKind.Outer };
         // 上を天格にして時計回りに 5 格。
         const double cx = 310, cy = 300, radius = 205, boxW = 148, boxH = 96;
         var pos = new (double X, double Y)[order.Length];
@@ -177,8 +177,8 @@ public static class ChartSvgBuilder
             var y2 = b.Y - uy * (boxW / 2 + 8);
             // Generating edges are drawn Good, Overcoming edges Bad, and any other relation
             // Accent.
-            var lineColor = edge.Relation == ElementRelationKind.Generating ? Good
-                : edge.Relation == ElementRelationKind.Overcoming ? Bad
+            var lineColor = edge.Relation == ElementRelationKind.Generates ? Good
+                : edge.Relation == ElementRelationKind.Overcomes ? Bad
                 : Accent;
             sb.Append($"<line x1='{F(x1)}' y1='{F(y1)}' x2='{F(x2)}' y2='{F(y2)}' stroke='{lineColor}' stroke-width='2.2' marker-end='url(#arG)'/>");
             // The label sits in a 60×26 box centered on the midpoint of the shortened line.
@@ -197,7 +197,7 @@ public static class ChartSvgBuilder
             var g = chart.Grids[kind];
             var center = pos[i];
             // The Jinkaku box gets the Soft fill, matching the person-row shading in FiveGridSvg.
-            var bg = kind == GridKind.Jinkaku ? Soft : "#FFFFFF";
+            var bg = kind == GridKind.Person ? Soft : "#FFFFFF";
             var col = FortuneColor(g.Fortune.ToString());
             sb.Append($"<rect x='{F(center.X - boxW / 2)}' y='{F(center.Y - boxH / 2)}' width='{F(boxW)}' height='{F(boxH)}' rx='9' fill='{bg}' stroke='{col}' stroke-width='1.8'/>");
             sb.Append($"<text x='{F(center.X)}' y='{F(center.Y - 30)}' text-anchor='middle' font-size='16' font-weight='bold' fill='{Navy}'>{Esc(g.KindName)}</text>");

@@ -179,9 +179,9 @@ public sealed partial class LibraryViewerViewModel : ObservableObject
         // skipped.
         void Add(PremiumReadingEntry? entry) { if (entry is not null) set.Add(entry); }
 
-        var jinkaku = chart.Grids[GridKind.Personality];
-        var soukaku = chart.Grids[GridKind.LifeFortune];
-        var chigai = chart.Grids[GridKind.Undercurrent];
+        var jinkaku = chart.Grids[GridKind.Person];
+        var soukaku = chart.Grids[GridKind.Total];
+        var chigai = chart.Grids[GridKind.Earth];
         var gaikaku = chart.Grids[GridKind.Outer];
 
         Add(JinkakuNumberLibrary.Find(jinkaku.LookupNumber.ToString()));

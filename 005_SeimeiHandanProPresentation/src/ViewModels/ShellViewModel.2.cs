@@ -18,7 +18,6 @@ using FortuneKit.Application.Practice;
 using FortuneKit.Application.Operations;
 using FortuneKit.Diagnostics;
 using FortuneKit.Licensing;
-using SeimeiHandanPro.Application.Handan;
 using SeimeiHandanPro.Application.Operations;
 using SeimeiHandanPro.Application.Readings;
 using SeimeiHandanPro.Presentation.Models;
@@ -621,13 +620,13 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     {
         var parts = new List<string>
         {
-            p.GlyphStyle == GlyphStyleMode.KyuJitai ? "旧字体" : "新字体",
-            p.RadicalStroke == RadicalStrokeMode.Independent ? "部首独立" : "部首通常",
+            p.GlyphStyle == GlyphStyleMode.Kyujitai ? "旧字体" : "新字体",
+            p.RadicalStroke == RadicalStrokeMode.KangxiIndependent ? "部首独立" : "部首通常",
         };
-        if (p.Reisu == ReisuMode.None) parts.Add("霊数なし");
+        if (p.Reisu == ReisuMode.Disabled) parts.Add("霊数なし");
         // Optional parts are added only for the non-default modes tested here, so other modes
         // leave the memo at its two fixed parts.
-        if (p.Gaikaku == GaikakuMode.SurnameLastName) parts.Add("外格=姓頭+名尾");
+        if (p.Gaikaku == GaikakuMode.HeadPlusTail) parts.Add("外格=姓頭+名尾");
         return string.Join("・", parts);
     }
 
@@ -660,11 +659,11 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             // become 10 to 10, and min 0 is raised to 1. An empty avoid list is passed as null.
             var request = new Core.Domain.NamingRequest(
                 GivenCharCount: charCount,
-                MinGivenStroke: Math.Max(1, NamingMinStroke),
-                MaxGivenStroke: Math.Max(NamingMinStroke, NamingMaxStroke),
-                RequireSansaiGood: NamingRequireSansai,
-                AvoidKyokusuNumbers: avoid.Count == 0 ? null : avoid,
-                MaxCandidates: 30);
+                MinStrokePerChar: Math.Max(1, NamingMinStroke),
+                MaxStrokePerChar: Math.Max(NamingMinStroke, NamingMaxStroke),
+                RequireSansaiKichi: NamingRequireSansai,
+                AvoidNumbers: avoid.Count == 0 ? null : avoid,
+                MaxResults: 30);
             // The descriptor comes from SelectedRuleSetId; an unknown ID makes GetRequired fail,
             // and the catch below reports it.
             var candidates = _engine.SuggestGivenNames(input, descriptor.Profile, request);

@@ -14,8 +14,6 @@ using CommunityToolkit.Mvvm.Input;
 using FortuneKit.Application.Operations;
 using FortuneKit.Diagnostics;
 using FortuneKit.Presentation.ViewModels;
-using SeimeiHandanPro.Application.Compatibility;
-using SeimeiHandanPro.Application.Customers;
 using SeimeiHandanPro.Application.Readings;
 using SeimeiHandanPro.Core.Domain;
 using SeimeiHandanPro.Core.Masters;
@@ -171,25 +169,20 @@ public partial class ShellViewModel : FortuneShellViewModelBase
 
         try
         {
-            // The business report passes no SVG renderings; the remaining positional arguments are
-            // left null apart from the trial flag and the design theme.
+            // The business report passes no SVG renderings; the trial flag and the design theme
+            // follow.
             var req = new ReportExportRequest(
-                ReportTitle: result.Input,
+                CustomerName: result.Input,
                 Theme: "事業運",
                 RuleSetName: SelectedRuleSetName,
                 ReadingText: BuildBusinessReadingText(result),
                 Lines: BuildBusinessReportLines(result),
-                SaveDirectory: folder,
-                ExportKind: ReportExportKind.BusinessNameReport,
+                OutputDirectory: folder,
+                Kind: ReportExportKind.BusinessName,
                 Profile: CurrentProfile(),
-                SvgRenderings: null,
+                ChartSvgs: null,
                 IsTrial,
-                null,
-                null,
-                null,
-                SelectedDesignThemeId,
-                null,
-                null);
+                SelectedDesignThemeId);
             // The use case returns a message and an output path, and the business status shows
             // both on separate lines.
             var r = await _exportPdf.ExecuteAsync(req);
@@ -440,14 +433,14 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     private async System.Threading.Tasks.Task ExportPdfReportAsync(string? kind = null)
     {
         // Matching is case-insensitive, and null or any unrecognised kind falls back to the
-        // lifetime report.
+        // standard report.
         var normalized = (kind ?? "").ToLowerInvariant();
         var exportKind = normalized switch
         {
             "summary" => ReportExportKind.Summary,
-            "naming"  => ReportExportKind.Naming,
+            "naming"  => ReportExportKind.NamingSupport,
             "compatibility" => ReportExportKind.Compatibility,
-            _ => ReportExportKind.Lifetime
+            _ => ReportExportKind.Standard
         };
 
         // 相性鑑定書は相性結果から出す（鑑定実行の LastChart ではない）。
@@ -491,39 +484,29 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             // text over the preview.
             var request = compatContent != null
                 ? new ReportExportRequest(
-                    ReportTitle: compatContent.Value.SubjectName,
+                    CustomerName: compatContent.Value.SubjectName,
                     Theme: "相性鑑定",
                     RuleSetName: SelectedRuleSetName,
                     ReadingText: compatContent.Value.ReadingText,
                     Lines: compatContent.Value.Lines,
-                    SaveDirectory: folder,
-                    ExportKind: exportKind,
+                    OutputDirectory: folder,
+                    Kind: exportKind,
                     Profile: CurrentProfile(),
-                    SvgRenderings: svgs,
+                    ChartSvgs: svgs,
                     IsTrial,
-                    null,
-                    null,
-                    null,
-                    SelectedDesignThemeId,
-                    null,
-                    null)
+                    SelectedDesignThemeId)
                 : new ReportExportRequest(
-                    ReportTitle: LastChart!.Input.DisplayName,
+                    CustomerName: LastChart!.Input.DisplayName,
                     Theme: IntakeThemeText,
                     RuleSetName: SelectedRuleSetName,
                     ReadingText: ReadingEditorText ?? PreviewText ?? "",
                     Lines: BuildReportLines(LastChart),
-                    SaveDirectory: folder,
-                    ExportKind: exportKind,
+                    OutputDirectory: folder,
+                    Kind: exportKind,
                     Profile: CurrentProfile(),
-                    SvgRenderings: svgs,
+                    ChartSvgs: svgs,
                     IsTrial,
-                    null,
-                    null,
-                    null,
-                    SelectedDesignThemeId,
-                    null,
-                    null);
+                    SelectedDesignThemeId);
             // Any exception from building SVGs, building lines or exporting is caught below and
             // shown only in the PDF status.
             var result = await _exportPdf.ExecuteAsync(request);

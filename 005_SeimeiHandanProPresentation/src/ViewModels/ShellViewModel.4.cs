@@ -19,7 +19,7 @@ using FortuneKit.Application.Customers;
 using FortuneKit.Presentation.ViewModels;
 using SeimeiHandanPro.Application.Operations;
 using SeimeiHandanPro.Application.Readings;
-using Library = SeimeiHandanPro.Text.Library;
+using TextLibrary = SeimeiHandanPro.Text.Library;
 
 namespace SeimeiHandanPro.Presentation.ViewModels;
 
@@ -34,15 +34,15 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         var lines = new List<ReadingLineDto>();
         // When the premium library is disabled, the list comes back empty, so spreading it into
         // the PDF lines adds nothing.
-        if (!Library.PremiumReadingLibrary.Enabled) return lines;
+        if (!TextLibrary.PremiumReadingLibrary.Enabled) return lines;
 
         var person = chart.Grids[GridKind.Person];
         var total = chart.Grids[GridKind.Total];
         // Each dictionary is keyed by the lookup number as a string; a number with no entry simply
         // adds no line instead of failing.
-        if (Library.JinkakuNumberLibrary.Find(person.LookupNumber.ToString()) is { } jin)
+        if (TextLibrary.JinkakuNumberLibrary.Find(person.LookupNumber.ToString()) is { } jin)
             lines.Add(new("人格数理深読み", $"人格{person.LookupNumber}", jin.Title, jin.Body));
-        if (Library.SoukakuNumberLibrary.Find(total.LookupNumber.ToString()) is { } sou)
+        if (TextLibrary.SoukakuNumberLibrary.Find(total.LookupNumber.ToString()) is { } sou)
             lines.Add(new("総格数理深読み", $"総格{total.LookupNumber}", sou.Title, sou.Body));
 
         // The pattern from the in-you sequence is joined with each of five aspects into keys such
@@ -50,17 +50,17 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         // entry.
         var kindRow = ProfessionalReadingTextGenerator.ClassifyInYouPattern(chart.InYou.Sequence);
         foreach (var by in new[] { "personality", "work", "social", "family", "growth" })
-            if (Library.InyouLibrary.Find($"{kindRow}-{by}") is { } iny)
+            if (TextLibrary.InyouLibrary.Find($"{kindRow}-{by}") is { } iny)
                 lines.Add(new("陰陽配置深読み", $"陰陽配置×{by}", iny.Title, iny.Body));
 
         var earth = chart.Grids[GridKind.Earth];
         var outer = chart.Grids[GridKind.Outer];
-        if (Library.ChigaiKakuLibrary.FindEarth(earth.LookupNumber) is { } earthE)
+        if (TextLibrary.ChigaiKakuLibrary.FindEarth(earth.LookupNumber) is { } earthE)
             lines.Add(new("地格数理深読み", $"地格{earth.LookupNumber}", earthE.Title, earthE.Body));
-        if (Library.ChigaiKakuLibrary.FindOuter(outer.LookupNumber) is { } outerE)
+        if (TextLibrary.ChigaiKakuLibrary.FindOuter(outer.LookupNumber) is { } outerE)
             lines.Add(new("外格数理深読み", $"外格{outer.LookupNumber}", outerE.Title, outerE.Body));
 
-        if (Library.SansaiLibrary.Find(chart.Sansai.Pattern) is { } san)
+        if (TextLibrary.SansaiLibrary.Find(chart.Sansai.Pattern) is { } san)
             lines.Add(new("三才パターン深読み", $"三才{chart.Sansai.Pattern}", san.Title, san.Body));
 
         // A blank or whitespace-only given reading falls back to the surname reading, so the sound
@@ -68,14 +68,14 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         var ototext = string.IsNullOrWhiteSpace(chart.Input.GivenReading) ? chart.Input.SurnameReading : chart.Input.GivenReading;
         // Both the row classification and the "-impression" lookup must succeed, or the sound line
         // is skipped.
-        if (Library.OtoGogyouLibrary.ClassifyRow(ototext) is { } otoRow
-            && Library.OtoGogyouLibrary.Find($"{otoRow}-impression") is { } oto)
+        if (TextLibrary.OtoGogyouLibrary.ClassifyRow(ototext) is { } otoRow
+            && TextLibrary.OtoGogyouLibrary.Find($"{otoRow}-impression") is { } oto)
             lines.Add(new("音の響き深読み", $"音{otoRow}", oto.Title, oto.Body));
 
         // Adds one line for each detected special pattern that has a "-general" entry, in
         // detection order.
-        foreach (var tokushu in Library.TokushuLibrary.DetectPatterns(chart.Grids))
-            if (Library.TokushuLibrary.Find($"{tokushu}-general") is { } tok)
+        foreach (var tokushu in TextLibrary.TokushuLibrary.DetectPatterns(chart.Grids))
+            if (TextLibrary.TokushuLibrary.Find($"{tokushu}-general") is { } tok)
                 lines.Add(new("特殊数理深読み", $"特殊{tokushu}", tok.Title, tok.Body));
 
         // Stages follow LifeStageMaster order, and each is looked up by grid kind together with
@@ -83,13 +83,13 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         foreach (var stage in Core.Masters.LifeStageMaster.InLifeOrder)
         {
             var v = chart.Grids[stage.Kind];
-            if (Library.LifeStageLibrary.Find(stage.Kind, v.Fortune) is { } life)
+            if (TextLibrary.LifeStageLibrary.Find(stage.Kind, v.Fortune) is { } life)
                 lines.Add(new("人生段階深読み", $"{stage.Kind}×{v.Fortune}", life.Title, life.Body));
         }
 
         // Uses the person grid's lookup number, the same key as the person deep-dive line at the
         // top.
-        if (Library.NamingThemeLibrary.FindForLookupNumber(person.LookupNumber) is { } naming)
+        if (TextLibrary.NamingThemeLibrary.FindForLookupNumber(person.LookupNumber) is { } naming)
             lines.Add(new("命名テーマ深読み", $"命名{person.LookupNumber}", naming.Title, naming.Body));
 
         return lines;
@@ -236,7 +236,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// </summary>
     private IReadOnlyList<string>? BuildPdfSvgs(ReportExportKind kind) => kind switch
     {
-        ReportExportKind.Naming => [ChartSvgBuilder.NamingSvg(NamingSurname, [.. NamingCandidates])],
+        ReportExportKind.NamingSupport => [ChartSvgBuilder.NamingSvg(NamingSurname, [.. NamingCandidates])],
         ReportExportKind.Compatibility when LastCompatibility is not null =>
             [ChartSvgBuilder.CompatibilitySvg(LastCompatibility.A.DisplayName, LastCompatibility.B.DisplayName, BuildCompatibilityScoreRows(LastCompatibility))],
         _ when Presenter is not null => ChartSvgBuilder.Build(Presenter),
@@ -290,14 +290,14 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     }
 
     /// <summary>
-    /// Matching ignores case. Null or unknown kinds map to the full report.
+    /// Matching ignores case. Null or unknown kinds map to the standard report.
     /// </summary>
     private static ReportExportKind MapPdfKind(string? kind) => (kind ?? "").ToLowerInvariant() switch
     {
         "summary" => ReportExportKind.Summary,
-        "naming" => ReportExportKind.Naming,
+        "naming" => ReportExportKind.NamingSupport,
         "compatibility" => ReportExportKind.Compatibility,
-        _ => ReportExportKind.FullReport
+        _ => ReportExportKind.Standard
     };
 
     private ReportExportRequest? BuildExportRequest(ReportExportKind reportKind, string outputDirectory)
@@ -309,10 +309,10 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             // failure.
             if (content is null) return null;
             return new ReportExportRequest(
-                content.Value.Customer,
+                content.Value.SubjectName,
                 "相性鑑定",
                 SelectedRuleSetName,
-                content.Value.Text,
+                content.Value.ReadingText,
                 content.Value.Lines,
                 outputDirectory,
                 reportKind,
@@ -398,7 +398,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             request.DisplayName(),
             reading,
             birth,
-            birthTime: null,
+            BirthTime: null,
             GenderLabel(gender),
             "未実行");
         try

@@ -268,11 +268,11 @@ public partial class ShellViewModel
                     var chart = _executeReading.ComputeChart(new ReadingRequest(
                         sn, gn, sr, gr, SelectedRuleSetId, "総合"));
                     BatchResults.Add(new BatchReadingRow(
-                        displayName: (sn + " " + gn).Trim(),
-                        person: $"{chart.Grids.Person.Strokes}（{chart.Grids.Person.Fortune}）",
-                        total: $"{chart.Grids.Total.Strokes}（{chart.Grids.Total.Fortune}）",
-                        overall: chart.OverallFortune.ToString(),
-                        note: chart.HasUnknownCharacters ? "未登録の漢字あり" : ""));
+                        DisplayName: (sn + " " + gn).Trim(),
+                        Person: $"{chart.Grids.Person.Strokes}（{chart.Grids.Person.Fortune}）",
+                        Total: $"{chart.Grids.Total.Strokes}（{chart.Grids.Total.Fortune}）",
+                        Overall: chart.OverallFortune.ToString(),
+                        Error: chart.HasUnknownCharacters ? "未登録の漢字あり" : ""));
                     ok++;
                 }
                 catch (Exception ex)
@@ -301,8 +301,8 @@ public partial class ShellViewModel
         var p = _userRuleSetStore.Load()
                 ?? _ruleSetCatalog.GetAll().FirstOrDefault()?.Profile
                 ?? new CalculationProfile("SEIMEI_KUMAZAKI", "熊崎式（標準）",
-                    GlyphStyleMode.PreferKanji, RadicalStrokeMode.UseRadical, ReisuMode.Kikkyo27,
-                    GaikakuMode.CountWithoutTian, Kikkyo81Mode.Ignore);
+                    GlyphStyleMode.Kyujitai, RadicalStrokeMode.KangxiIndependent, ReisuMode.Enabled,
+                    GaikakuMode.TotalMinusPerson, Kikkyo81Mode.Standard);
         // Only four axes are copied into the editor; the 81-entry fortune mode is not exposed.
         UserGlyphStyle = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.GlyphStyle, p.GlyphStyle);
         UserRadicalStroke = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.RadicalStroke, p.RadicalStroke);
@@ -316,14 +316,14 @@ public partial class ShellViewModel
     {
         if (TrialBlocked("ユーザー定義流派の保存")) return; // 期間限定試用のブロック
         // The id must match the one compared below, or a saved profile would never trigger a
-        // recompute. Kikkyo81Mode is always set to Ignore here.
+        // recompute. Kikkyo81Mode is always set to Standard here.
         var profile = new CalculationProfile(
             "SEIMEI_USER_DEFINED", "ユーザー定義",
             RuleSetAxisLabels.Parse<GlyphStyleMode>(RuleSetAxisLabels.GlyphStyle, UserGlyphStyle),
             RuleSetAxisLabels.Parse<RadicalStrokeMode>(RuleSetAxisLabels.RadicalStroke, UserRadicalStroke),
             RuleSetAxisLabels.Parse<ReisuMode>(RuleSetAxisLabels.Reisu, UserReisu),
             RuleSetAxisLabels.Parse<GaikakuMode>(RuleSetAxisLabels.Gaikaku, UserGaikaku),
-            Kikkyo81Mode.Ignore);
+            Kikkyo81Mode.Standard);
         _userRuleSetStore.Save(profile);
         UserRuleSetStatus = $"ユーザー定義流派を保存しました（{DateTime.Now:HH:mm}）。鑑定で『ユーザー定義』を選ぶと反映されます。";
         StatusMessage = "ユーザー定義流派を保存しました。";
@@ -485,7 +485,7 @@ public partial class ShellViewModel
         // Score is the number of an entry's keywords that appear in the question; at most the top
         // two answers are kept.
         var selected = MasterCatalog.Faq
-            .Select(e => (e.Answer, Score: e.Keywords.Count(k => question.Contains(k, StringComparison.Ordinal))))
+            .Select(e => (e.Answer, Score: e.Tags.Count(k => question.Contains(k, StringComparison.Ordinal))))
             .Where(x => x.Score > 0)
             .OrderByDescending(x => x.Score)
             .Take(2)

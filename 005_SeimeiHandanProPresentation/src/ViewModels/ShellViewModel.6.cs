@@ -199,13 +199,13 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             foreach (var d in dtos)
             {
                 Customers.Add(new CustomerListItem(
-                    Id: d.CustomerId,
+                    CustomerId: d.CustomerId,
                     DisplayName: d.DisplayName,
                     Kana: d.Kana,
                     BirthDate: d.BirthDate,
                     BirthTime: d.BirthTime,
                     GenderLabel: GenderLabel(d.Gender),
-                    LastTheme: string.IsNullOrWhiteSpace(d.LastReadingTheme) ? "未実行" : d.LastReadingTheme));
+                    LastReading: string.IsNullOrWhiteSpace(d.LastReadingTheme) ? "未実行" : d.LastReadingTheme));
             }
         }
         catch

@@ -69,7 +69,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         RefreshReadingHistory();
     }
 
-    partial void OnSelectedRuleSetIdChanged(string value)
+    partial void OnSelectedRuleSetIdChanged(string? value)
     {
         OnPropertyChanged(nameof(SelectedRuleSetName));
         RecomputeChart();
@@ -89,12 +89,12 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         RecomputeChart();
     }
 
-    partial void OnIntakeSurnameReadingChanged(string? value)
+    partial void OnIntakeSurnameReadingChanged(string value)
     {
         RecomputeChart();
     }
 
-    partial void OnIntakeGivenReadingChanged(string? value)
+    partial void OnIntakeGivenReadingChanged(string value)
     {
         RecomputeChart();
     }

@@ -12,6 +12,7 @@ using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FortuneKit.Application.Operations;
+using FortuneKit.Licensing;
 using FortuneKit.Presentation.Services;
 using FortuneKit.Presentation.ViewModels;
 using SeimeiHandanPro.Application.RuleSets;
