@@ -40,8 +40,8 @@ public sealed class EncryptedBackupService(string databasePath, BackupFormatOpti
             using (var archive = new ZipArchive(buffer, ZipArchiveMode.Create, leaveOpen: true))
             {
                 var entry = archive.CreateEntry(EntryName, CompressionLevel.Optimal);
-                await using var source = new FileStream(databasePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                await using var target = entry.Open();
+                using var source = new FileStream(databasePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                using var target = entry.Open();
                 await source.CopyToAsync(target, cancellationToken).ConfigureAwait(false);
             }
 
@@ -106,8 +106,8 @@ public sealed class EncryptedBackupService(string databasePath, BackupFormatOpti
         using (var archive = new ZipArchive(new MemoryStream(zip), ZipArchiveMode.Read))
         {
             var entry = archive.GetEntry(EntryName) ?? throw new InvalidDataException(BrokenBackupMessage);
-            await using var source = entry.Open();
-            await using var target = new FileStream(temporary, FileMode.Create, FileAccess.Write, FileShare.None);
+            using var source = entry.Open();
+            using var target = new FileStream(temporary, FileMode.Create, FileAccess.Write, FileShare.None);
             await source.CopyToAsync(target, cancellationToken).ConfigureAwait(false);
         }
 

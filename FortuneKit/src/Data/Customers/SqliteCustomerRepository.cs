@@ -35,17 +35,17 @@ public sealed class SqliteCustomerRepository(ISqliteConnectionFactory connection
 
     public async Task EnsureSchemaAsync(CancellationToken cancellationToken = default)
     {
-        await using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        await using var command = connection.Command(Schema);
+        using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
+        using var command = connection.Command(Schema);
         await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
     }
 
     public async Task<IReadOnlyList<CustomerDto>> SearchAsync(CustomerSearchQuery query, CancellationToken cancellationToken = default)
     {
-        await using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
+        using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
         var text = query.Text.Trim();
         var pattern = "%" + text.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_") + "%";
-        await using var command = connection.Command(
+        using var command = connection.Command(
             """
             SELECT c.id, c.display_name, c.kana, c.birth_date, c.birth_time, c.gender, c.contact, c.memo, c.created_at,
                    (SELECT s.theme FROM reading_sessions s WHERE s.customer_id = c.id
@@ -57,7 +57,7 @@ public sealed class SqliteCustomerRepository(ISqliteConnectionFactory connection
             """,
             ("@text", text), ("@pattern", pattern), ("@limit", query.Limit), ("@offset", query.Offset));
         var result = new List<CustomerDto>();
-        await using var reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
+        using var reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
         while (await reader.ReadAsync(cancellationToken).ConfigureAwait(false))
         {
             var birthDate = reader.GetString(3);
@@ -79,8 +79,8 @@ public sealed class SqliteCustomerRepository(ISqliteConnectionFactory connection
 
     public async Task InsertAsync(CustomerDto customer, CancellationToken cancellationToken = default)
     {
-        await using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        await using var command = connection.Command(
+        using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
+        using var command = connection.Command(
             """
             INSERT INTO customers (id, display_name, kana, birth_date, birth_time, gender, contact, memo, created_at)
             VALUES (@id, @name, @kana, @birthDate, @birthTime, @gender, @contact, @memo, @createdAt)
@@ -92,8 +92,8 @@ public sealed class SqliteCustomerRepository(ISqliteConnectionFactory connection
 
     public async Task UpdateAsync(UpdateCustomerRequest request, CancellationToken cancellationToken = default)
     {
-        await using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        await using var command = connection.Command(
+        using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
+        using var command = connection.Command(
             """
             UPDATE customers SET display_name = @name, kana = @kana, birth_date = @birthDate, birth_time = @birthTime,
                 gender = @gender, contact = @contact, memo = @memo
@@ -106,11 +106,11 @@ public sealed class SqliteCustomerRepository(ISqliteConnectionFactory connection
 
     public async Task DeleteAsync(string customerId, CancellationToken cancellationToken = default)
     {
-        await using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        await using var transaction = (SqliteTransaction)await connection.BeginTransactionAsync(cancellationToken).ConfigureAwait(false);
+        using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
+        using var transaction = (SqliteTransaction)await connection.BeginTransactionAsync(cancellationToken).ConfigureAwait(false);
         foreach (var sql in new[] { "DELETE FROM reading_sessions WHERE customer_id = @id", "DELETE FROM customers WHERE id = @id" })
         {
-            await using var command = connection.Command(sql, ("@id", customerId));
+            using var command = connection.Command(sql, ("@id", customerId));
             command.Transaction = transaction;
             await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
         }
@@ -120,8 +120,8 @@ public sealed class SqliteCustomerRepository(ISqliteConnectionFactory connection
 
     public async Task InsertSessionAsync(ReadingSessionDto session, CancellationToken cancellationToken = default)
     {
-        await using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        await using var command = connection.Command(
+        using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
+        using var command = connection.Command(
             "INSERT INTO reading_sessions (id, customer_id, rule_set_id, theme, created_at) VALUES (@id, @customerId, @ruleSetId, @theme, @createdAt)",
             ("@id", session.SessionId), ("@customerId", session.CustomerId), ("@ruleSetId", session.RuleSetId),
             ("@theme", session.Theme), ("@createdAt", SqliteValues.FromTime(session.CreatedAt)));
@@ -130,15 +130,15 @@ public sealed class SqliteCustomerRepository(ISqliteConnectionFactory connection
 
     public async Task<IReadOnlyList<ReadingSessionDto>> ListSessionsAsync(string customerId, int limit, CancellationToken cancellationToken = default)
     {
-        await using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        await using var command = connection.Command(
+        using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
+        using var command = connection.Command(
             """
             SELECT id, customer_id, rule_set_id, theme, created_at FROM reading_sessions
             WHERE customer_id = @customerId ORDER BY created_at DESC, rowid DESC LIMIT @limit
             """,
             ("@customerId", customerId), ("@limit", limit));
         var result = new List<ReadingSessionDto>();
-        await using var reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
+        using var reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
         while (await reader.ReadAsync(cancellationToken).ConfigureAwait(false))
         {
             result.Add(new ReadingSessionDto(

@@ -14,8 +14,8 @@ public sealed class SqlitePracticeRepository(ISqliteConnectionFactory connection
 
     public async Task EnsureSchemaAsync(CancellationToken cancellationToken = default)
     {
-        await using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        await using var command = connection.Command(
+        using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
+        using var command = connection.Command(
             """
             CREATE TABLE IF NOT EXISTS appointments (
                 id TEXT PRIMARY KEY,
@@ -33,8 +33,8 @@ public sealed class SqlitePracticeRepository(ISqliteConnectionFactory connection
 
     public async Task InsertAsync(AppointmentDto appointment, CancellationToken cancellationToken = default)
     {
-        await using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        await using var command = connection.Command(
+        using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
+        using var command = connection.Command(
             $"INSERT INTO appointments ({Columns}, created_at) VALUES (@id, @name, @at, @fee, @theme, @status, @memo, @createdAt)",
             ("@id", appointment.AppointmentId), ("@name", appointment.CustomerName),
             ("@at", SqliteValues.FromTime(appointment.ScheduledAt)), ("@fee", appointment.Fee),
@@ -45,8 +45,8 @@ public sealed class SqlitePracticeRepository(ISqliteConnectionFactory connection
 
     public async Task<IReadOnlyList<AppointmentDto>> ListAsync(int limit, CancellationToken cancellationToken = default)
     {
-        await using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        await using var command = connection.Command(
+        using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
+        using var command = connection.Command(
             $"SELECT {Columns} FROM appointments ORDER BY scheduled_at DESC, rowid DESC LIMIT @limit",
             ("@limit", limit));
         return await ReadAllAsync(command, cancellationToken).ConfigureAwait(false);
@@ -54,8 +54,8 @@ public sealed class SqlitePracticeRepository(ISqliteConnectionFactory connection
 
     public async Task<IReadOnlyList<AppointmentDto>> ListBetweenAsync(DateTimeOffset from, DateTimeOffset to, CancellationToken cancellationToken = default)
     {
-        await using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        await using var command = connection.Command(
+        using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
+        using var command = connection.Command(
             $"SELECT {Columns} FROM appointments WHERE scheduled_at >= @from AND scheduled_at < @to ORDER BY scheduled_at, rowid",
             ("@from", SqliteValues.FromTime(from)), ("@to", SqliteValues.FromTime(to)));
         return await ReadAllAsync(command, cancellationToken).ConfigureAwait(false);
@@ -63,14 +63,14 @@ public sealed class SqlitePracticeRepository(ISqliteConnectionFactory connection
 
     public async Task<(int Count, long Revenue)> GetTotalsAsync(DateTimeOffset? from, DateTimeOffset? to, CancellationToken cancellationToken = default)
     {
-        await using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        await using var command = connection.Command(
+        using var connection = await connectionFactory.OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
+        using var command = connection.Command(
             """
             SELECT COUNT(*), COALESCE(SUM(fee), 0) FROM appointments
             WHERE (@from IS NULL OR scheduled_at >= @from) AND (@to IS NULL OR scheduled_at < @to)
             """,
             ("@from", from is { } f ? SqliteValues.FromTime(f) : null), ("@to", to is { } t ? SqliteValues.FromTime(t) : null));
-        await using var reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
+        using var reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
         await reader.ReadAsync(cancellationToken).ConfigureAwait(false);
         return (reader.GetInt32(0), reader.GetInt64(1));
     }
@@ -78,7 +78,7 @@ public sealed class SqlitePracticeRepository(ISqliteConnectionFactory connection
     private static async Task<IReadOnlyList<AppointmentDto>> ReadAllAsync(SqliteCommand command, CancellationToken cancellationToken)
     {
         var result = new List<AppointmentDto>();
-        await using var reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
+        using var reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
         while (await reader.ReadAsync(cancellationToken).ConfigureAwait(false))
         {
             result.Add(new AppointmentDto(
