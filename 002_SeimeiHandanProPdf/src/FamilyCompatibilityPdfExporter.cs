@@ -47,7 +47,7 @@ public sealed class FamilyCompatibilityPdfExporter : IFamilyCompatibilityPdfExpo
         var theme = SeimeiHandanProPremiumDesignThemes.Resolve(request.DesignThemeId);
         // The watermark and badge texts only take effect through the shared components when
         // IsTrial is set.
-        var ctx = new PdfReportContext(profile, request.IsTrial, FontName, theme, TrialWatermarkText: "体験版　SAMPLE", TrialBadgePrefix: "【体験版・SAMPLE】 ");
+        var ctx = new PdfReportContext(profile, request.IsTrial, FontName, theme, TrialWatermark: "体験版　SAMPLE", TrialPrefix: "【体験版・SAMPLE】 ");
 
         // The order of these four calls is the page order in the finished PDF: cover, grid, pair
         // pages, then closing.

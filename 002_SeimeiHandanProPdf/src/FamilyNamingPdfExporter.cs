@@ -105,14 +105,14 @@ public sealed class FamilyNamingPdfExporter : IFamilyNamingPdfExporter
 
         // The size is read from the file just written, so it reports what actually landed on disk.
         var bytes = new FileInfo(path).Length;
-        // GeneratedAt is taken after writing, so it can be slightly later than the time in the
+        // CreatedAt is taken after writing, so it can be slightly later than the time in the
         // file name and on the cover.
         return new FamilyNamingPdfResult(
-            FilePath: path,
-            FileSizeBytes: bytes,
+            OutputPath: path,
+            BytesWritten: bytes,
             MemberCount: request.Members.Count,
             CandidateCount: rows.Count,
-            GeneratedAt: DateTimeOffset.Now,
+            CreatedAt: DateTimeOffset.Now,
             Message: $"家族名づけ調和レポート（{request.Surname}姓・家族{request.Members.Count}名・候補{rows.Count}件）を作成しました。");
     }
 

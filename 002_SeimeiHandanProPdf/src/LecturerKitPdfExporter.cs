@@ -83,10 +83,10 @@ public sealed class LecturerKitPdfExporter : ILecturerKitPdfExporter
         // document model.
         var fileSize = new FileInfo(outputPath).Length;
         return new LecturerKitPdfResult(
-            FilePath: outputPath,
-            FileSizeBytes: fileSize,
+            OutputPath: outputPath,
+            BytesWritten: fileSize,
             PageCount: PdfPageCounter.Count(outputPath),
-            MaskedStepCount: maskedCount,
+            MaskedCellCount: maskedCount,
             CreatedAt: DateTimeOffset.Now,
             Message: $"講師キット（{request.MaterialLabel}・{levelLabel}）を作成しました。");
     }

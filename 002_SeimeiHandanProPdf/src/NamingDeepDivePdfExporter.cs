@@ -88,8 +88,8 @@ public sealed class NamingDeepDivePdfExporter : INamingDeepDivePdfExporter
             request.IsTrial,
             FontName: FontName,
             Theme: SeimeiHandanProPremiumDesignThemes.Resolve(request.DesignThemeId),
-            TrialLabel: "体験版　SAMPLE",
-            TrialWatermark: "【体験版・SAMPLE】 ");
+            TrialWatermark: "体験版　SAMPLE",
+            TrialPrefix: "【体験版・SAMPLE】 ");
 
         // Take keeps the incoming order and does not sort, so ranks follow the order of
         // request.Entries. For example, 20 entries give 12 shown, 5 give 5 and 0 gives an empty
@@ -130,14 +130,14 @@ public sealed class NamingDeepDivePdfExporter : INamingDeepDivePdfExporter
         var pageCount = PdfPageCounter.Count(path);
         var fileSize = new FileInfo(path).Length;
 
-        // GeneratedAt is taken after the file is written, so it can differ slightly from the
+        // CreatedAt is taken after the file is written, so it can differ slightly from the
         // timestamp in the file name.
         return new NamingDeepDivePdfResult(
-            FilePath: path,
-            FileSizeBytes: fileSize,
+            OutputPath: path,
+            BytesWritten: fileSize,
             PageCount: pageCount,
-            ShownCandidateCount: shown.Count,
-            GeneratedAt: DateTimeOffset.Now,
+            CandidateCount: shown.Count,
+            CreatedAt: DateTimeOffset.Now,
             Message: $"命名サポート深掘りレポート（{request.Surname}姓・上位{shown.Count}件）を作成しました。");
     }
 

@@ -60,8 +60,8 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
             request.IsTrial,
             FontName,
             SeimeiHandanProPremiumDesignThemes.Resolve(request.DesignThemeId),
-            TrialSampleMarker: "体験版　SAMPLE",
-            TrialWatermarkText: "【体験版・SAMPLE】 ");
+            TrialWatermark: "体験版　SAMPLE",
+            TrialPrefix: "【体験版・SAMPLE】 ");
 
         var document = Document.Create(container =>
         {

@@ -53,8 +53,8 @@ public sealed class RenameComparePdfExporter : IRenameComparePdfExporter
             request.IsTrial,
             FontName,
             SeimeiHandanProPremiumDesignThemes.Resolve(request.DesignThemeId),
-            trialLabel: "体験版　SAMPLE",
-            trialFileTag: "【体験版・SAMPLE】 ");
+            TrialWatermark: "体験版　SAMPLE",
+            TrialPrefix: "【体験版・SAMPLE】 ");
 
         var diff = request.Diff;
 

@@ -76,9 +76,9 @@ public sealed class SeimeiHandanPdfReportExporter : IReadingReportExporter, IRea
         var kindLabel = request.Kind switch
         {
             ReportExportKind.Summary => "要約版鑑定書",
-            ReportExportKind.NamingCandidates => "命名サポート候補一覧",
+            ReportExportKind.NamingSupport => "命名サポート候補一覧",
             ReportExportKind.Compatibility => "相性鑑定書",
-            ReportExportKind.BusinessFortune => "事業運鑑定書",
+            ReportExportKind.BusinessName => "事業運鑑定書",
             _ => "標準版鑑定書"
         };
         // For customer "山田太郎" exporting a standard report at 14:05:09, the raw name is
@@ -154,9 +154,9 @@ public sealed class SeimeiHandanPdfReportExporter : IReadingReportExporter, IRea
         return request.Kind switch
         {
             ReportExportKind.Summary => BuildSummary(request, ctx),
-            ReportExportKind.NamingCandidates => BuildNamingCandidates(request, ctx),
+            ReportExportKind.NamingSupport => BuildNamingCandidates(request, ctx),
             ReportExportKind.Compatibility => BuildCompatibility(request, ctx),
-            ReportExportKind.BusinessFortune => BuildBusinessFortune(request, ctx),
+            ReportExportKind.BusinessName => BuildBusinessFortune(request, ctx),
             _ => BuildStandard(request, ctx, layoutSettings)
         };
     }
@@ -327,7 +327,7 @@ public sealed class SeimeiHandanPdfReportExporter : IReadingReportExporter, IRea
 
     private static List<ChapterDescriptor> BuildStandardChapterDescriptors(ReportExportRequest request, PdfReportContext ctx)
     {
-        var lines = request.SummaryLines;
+        var lines = request.Lines;
         // The keys here are the identifiers stored in the layout settings. Renaming one makes
         // stored entries for it unknown, and the chapter is then appended after the configured
         // ones. The lambdas capture request and ctx and run only when a chapter is rendered.
@@ -353,7 +353,7 @@ public sealed class SeimeiHandanPdfReportExporter : IReadingReportExporter, IRea
         // The narrative gets the reading text with deep-dive sections removed, plus a list of
         // heading keywords as its section argument. The closing page still receives the unfiltered
         // text.
-        var lines = request.SummaryLines;
+        var lines = request.Lines;
         return Document.Create(container =>
         {
             AddCoverPage(container, request, ctx, "要約版　鑑定書");
@@ -371,7 +371,7 @@ public sealed class SeimeiHandanPdfReportExporter : IReadingReportExporter, IRea
     {
         // Page order is fixed: cover, naming intro, candidate table, chart page (skipped when
         // there is no usable SVG), filtered narrative, closing page.
-        var lines = request.SummaryLines;
+        var lines = request.Lines;
         return Document.Create(container =>
         {
             AddCoverPage(container, request, ctx, "命名サポート　候補一覧");
@@ -391,7 +391,7 @@ public sealed class SeimeiHandanPdfReportExporter : IReadingReportExporter, IRea
     {
         // Unlike the summary, naming and business reports, the narrative here keeps the deep-dive
         // sections. The closing page uses its own heading literal instead of SummaryHeading.
-        var lines = request.SummaryLines;
+        var lines = request.Lines;
         return Document.Create(container =>
         {
             AddCoverPage(container, request, ctx, "相性鑑定書");
@@ -410,7 +410,7 @@ public sealed class SeimeiHandanPdfReportExporter : IReadingReportExporter, IRea
     {
         // The narrative gets the filtered text but no heading keyword list. The closing page uses
         // BusinessSummaryHeading.
-        var lines = request.SummaryLines;
+        var lines = request.Lines;
         return Document.Create(container =>
         {
             AddCoverPage(container, request, ctx, "事業運　鑑定");

@@ -250,10 +250,10 @@ public sealed class SeimeiLifetimeReportPdfExporter : ISeimeiLifetimeReportPdfEx
             request.RuleSetName,
             new PdfReportComponents.ClassicCoverContent(
                 Title: "姓名判断　一　生　鑑　定　書",
-                Catch: "―　五格・三才・陰陽で読み解く、生涯の見取り図　―",
-                NameLabel: "名",
-                BookLabel: "一生鑑定書　生涯サイクル全展開",
-                Disclaimer: "本書は姓名判断（熊崎式・五格法）に基づく鑑定の参考資料です。"));
+                Subtitle: "―　五格・三才・陰陽で読み解く、生涯の見取り図　―",
+                SubjectLabel: "名",
+                KindLabel: "一生鑑定書　生涯サイクル全展開",
+                Notes: "本書は姓名判断（熊崎式・五格法）に基づく鑑定の参考資料です。"));
     }
 
     private static void AddOverviewChartPage(IDocumentContainer container, SeimeiLifetimeReportPdfRequest request, PdfReportContext ctx)

@@ -6,7 +6,6 @@
 using System;
 using System.IO;
 using System.Text;
-using FortuneKit.Application.Domain;
 using FortuneKit.Pdf;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;

@@ -39,12 +39,27 @@ public static class DocumentExtensions
 
 public sealed class PageDescriptor
 {
-    internal readonly Slot ContentSlot = new(), FooterSlot = new();
+    internal readonly Slot ContentSlot = new(), HeaderSlot = new(), FooterSlot = new();
+    internal double MarginSize;
+    internal string? Paper;
+    internal TextStyle Style = TextStyle.Default;
 
     public IContainer Content() => ContentSlot;
 
+    /// <summary>Drawn at the top of every page of this page set.</summary>
+    public IContainer Header() => HeaderSlot;
+
     /// <summary>Drawn at the foot of every page of this page set.</summary>
     public IContainer Footer() => FooterSlot;
+
+    /// <summary>Blank space on all four sides of the page, in points.</summary>
+    public void Margin(float value) => MarginSize = value;
+
+    /// <summary>Fills the whole page before anything is drawn on it.</summary>
+    public void PageColor(string color) => Paper = color;
+
+    /// <summary>Text style every text of the page starts from.</summary>
+    public void DefaultTextStyle(Func<TextStyle, TextStyle> style) => Style = style(Style);
 }
 
 public sealed class ColumnDescriptor
@@ -178,6 +193,8 @@ public sealed class TextSpanDescriptor
 public static class TextStyleExtensions
 {
     public static TextStyle LineHeight(this TextStyle style, float? factor) => style with { Height = factor };
+    public static TextStyle FontSize(this TextStyle style, float size) => style with { Size = size };
+    public static TextStyle FontColor(this TextStyle style, string color) => style with { Color = color };
 }
 
 /// <summary>

@@ -1,5 +1,5 @@
 // Stand-in for QuestPDF, written from the project's callers, drawing with PDFsharp 6.2.4.
-// Pagination (A4, content split page by page, footer on each page), PDF output and PNG pages.
+// Pagination (A4 with margins and page colour, content split page by page, header and footer on each page), PDF output and PNG pages.
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using QuestPDF.Drawing;
@@ -49,17 +49,17 @@ internal static class Renderer
     {
         FontRegistry.Install();
         var ctx = new Ctx();
-        var style = TextStyle.Default;
         var pages = new List<(PageDescriptor Set, Node? Body)>();
         foreach (var set in document.Pages)
         {
+            var (style, width) = (set.Style, PageWidth - 2 * set.MarginSize);
             Node? rest = set.ContentSlot;
             while (rest is not null)
             {
                 ctx.Page = pages.Count + 1;
-                var height = PageHeight - set.FooterSlot.Height(ctx, style, PageWidth);
-                var (head, next) = rest.Split(ctx, style, PageWidth, height, false);
-                if (head is null) (head, next) = rest.Split(ctx, style, PageWidth, height, true);
+                var height = PageHeight - 2 * set.MarginSize - set.HeaderSlot.Height(ctx, style, width) - set.FooterSlot.Height(ctx, style, width);
+                var (head, next) = rest.Split(ctx, style, width, height, false);
+                if (head is null) (head, next) = rest.Split(ctx, style, width, height, true);
                 if (head is null) (head, next) = (rest, null);
                 pages.Add((set, head));
                 rest = next;
@@ -76,10 +76,15 @@ internal static class Renderer
             using var g = XGraphics.FromPdfPage(page);
             ctx.G = g;
             ctx.Page = i + 1;
-            var footer = pages[i].Set.FooterSlot;
-            var footerHeight = footer.Height(ctx, style, PageWidth);
-            pages[i].Body?.Draw(ctx, style, 0, 0, PageWidth, PageHeight - footerHeight);
-            footer.Draw(ctx, style, 0, PageHeight - footerHeight, PageWidth, footerHeight);
+            var set = pages[i].Set;
+            var (style, m) = (set.Style, set.MarginSize);
+            var width = PageWidth - 2 * m;
+            if (set.Paper is not null) g.DrawRectangle(Ctx.Brush(set.Paper), 0, 0, PageWidth, PageHeight);
+            var headerHeight = set.HeaderSlot.Height(ctx, style, width);
+            var footerHeight = set.FooterSlot.Height(ctx, style, width);
+            set.HeaderSlot.Draw(ctx, style, m, m, width, headerHeight);
+            pages[i].Body?.Draw(ctx, style, m, m + headerHeight, width, PageHeight - 2 * m - headerHeight - footerHeight);
+            set.FooterSlot.Draw(ctx, style, m, PageHeight - m - footerHeight, width, footerHeight);
         }
         using var stream = new MemoryStream();
         pdf.Save(stream);
