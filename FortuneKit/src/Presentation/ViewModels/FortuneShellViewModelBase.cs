@@ -377,12 +377,13 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
         }
     }
 
+    /// <summary>標準のデザインテーマ（ID は FortuneKit.Pdf の ReportDesignThemes と同じ）。</summary>
     public IReadOnlyList<ReportDesignThemeInfo> DesignThemeOptions { get; } =
     [
-        new("kanpaku-navy", "紺（標準）"),
-        new("kanpaku-wine", "ワイン"),
-        new("kanpaku-forest", "深緑"),
-        new("kanpaku-mono", "モノクロ"),
+        new("kanpaku-navy", "寛白・紺（標準）"),
+        new("kanpaku-wine", "寛白・ワイン"),
+        new("kanpaku-forest", "寛白・深緑"),
+        new("kanpaku-mono", "寛白・墨"),
     ];
 
     /// <summary>鑑定書のデザインテーマ（保存され、変わるとプレビューを作り直す）。</summary>
