@@ -151,9 +151,11 @@ public sealed class SeimeiLifetimeReportPdfExporter : ISeimeiLifetimeReportPdfEx
             // The cover always comes first and the closing page always last; only the chapters
             // between them follow the settings.
             AddCoverPage(container, request, ctx);
-            foreach (var d in ordered)
+            for (var i = 0; i < ordered.Count; i++)
             {
-                d.Render(container);
+                // 体験版は第3〜9章をロック警告ページに差し替える（SeimeiLifetimeReportPdfRequest.IsTrial）。
+                if (ctx.IsTrial && i is >= 2 and <= 8) AddLockedChapterPage(container, ctx, i + 1);
+                else ordered[i].Render(container);
             }
             AppendCustomChapterIfPresent(container, ctx, layoutSettings);
             PdfReportComponents.AddClosingPage(container, ctx, BuildClosingReadingText(request.Chart), "総合所見");
@@ -391,6 +393,24 @@ public sealed class SeimeiLifetimeReportPdfExporter : ISeimeiLifetimeReportPdfEx
                     column.Item().PaddingTop(9).Text("※ 姓を固定し、名の画数の組合せから五格・三才が吉になる候補を機械的に算出したものです。実際の命名・改名では、字の意味・読み・響き・字面の印象もあわせてご検討ください。")
                         .FontSize(9).FontColor(p.Navy);
                 }
+            });
+            PdfReportComponents.AddFooter(page, ctx);
+        });
+    }
+
+    /// <summary>体験版で読めない章の代わりに出すロック警告ページ。</summary>
+    private static void AddLockedChapterPage(IDocumentContainer container, PdfReportContext ctx, int chapterNo)
+    {
+        var p = ctx.Palette;
+        container.Page(page =>
+        {
+            PdfReportComponents.ConfigurePage(page, ctx);
+            page.Content().Column(column =>
+            {
+                PdfReportComponents.AddHeading(column, ctx, $"第{chapterNo}章（製品版でご覧いただけます）");
+                column.Item().PaddingTop(20).Background(p.Washi).Border(1).BorderColor(p.Line).Padding(14)
+                    .Text("この章は体験版ではロックされています。ライセンスを認証すると、本章の鑑定内容がすべて出力されます。")
+                    .FontSize(10.5f).FontColor(p.Ink).LineHeight(1.6f);
             });
             PdfReportComponents.AddFooter(page, ctx);
         });
