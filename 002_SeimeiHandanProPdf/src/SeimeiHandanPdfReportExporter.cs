@@ -460,7 +460,7 @@ public sealed class SeimeiHandanPdfReportExporter : IReadingReportExporter, IRea
     }
 
     /// <summary>
-    /// Group labels handed to AddGroupTablePage together with SummaryLines. The standard report
+    /// Group labels handed to AddGroupTablePage together with request.Lines. The standard report
     /// uses the sansai and in-you arrays joined together on one page.
     /// </summary>
     private static readonly string[] GridGroups = { "五格", "天格", "人格", "地格", "外格", "総格" };

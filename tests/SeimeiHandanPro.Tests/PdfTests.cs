@@ -29,7 +29,7 @@ public sealed class PdfTests : IDisposable
 
     private readonly string _dir = Directory.CreateTempSubdirectory("pdf-tests-").FullName;
 
-    public void Dispose() { if (Environment.GetEnvironmentVariable("KEEP_PDF") is null) Directory.Delete(_dir, true); }
+    public void Dispose() => Directory.Delete(_dir, true);
 
     private static SeimeiChart Chart(string surname, string given, DateOnly? birth = null) =>
         Engine.Calculate(new NameProfile(surname, given, "", "", birth, Gender.Male), Kumazaki);
