@@ -179,12 +179,12 @@ public sealed class GokakuCorrelationBoard : Control
         var start = new Point(from.X + (ux * inset), from.Y + (uy * inset));
         var end = new Point(to.X - (ux * inset), to.Y - (uy * inset));
 
-        // Generates is drawn in the good colour, Destroys in the bad one, and any other relation
+        // Generates is drawn in the good colour, Overcomes in the bad one, and any other relation
         // in the accent colour; the same brush colours the arrow and the label badge.
         Brush stroke = edge.Relation switch
         {
             ElementRelationKind.Generates => ChartColors.Good,
-            ElementRelationKind.Destroys => ChartColors.Bad,
+            ElementRelationKind.Overcomes => ChartColors.Bad,
             _ => ChartColors.Accent
         };
 

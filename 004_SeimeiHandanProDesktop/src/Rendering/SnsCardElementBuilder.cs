@@ -78,14 +78,14 @@ public static class SnsCardElementBuilder
     }
 
     /// <summary>
-    /// Returns the background, main text and secondary text brushes; any theme other than BrandNavy
-    /// or Cream gets the white scheme. The navy background comes from the default branding profile,
+    /// Returns the background, main text and secondary text brushes; any theme other than Navy
+    /// or Kinari gets the white scheme. The navy background comes from the default branding profile,
     /// not from the profile passed to Build.
     /// </summary>
     private static (Brush bg, Brush fg, Brush muted) ThemeColors(SnsCardColorThemeKind theme) => theme switch
     {
-        SnsCardColorThemeKind.BrandNavy => (Brush(SeimeiHandanBranding.DefaultProfile.AccentColorHex), Brushes.White, Brush(185, 194, 208)),
-        SnsCardColorThemeKind.Cream => (Brush(243, 235, 221), Brush(31, 36, 48), Brush(124, 115, 99)),
+        SnsCardColorThemeKind.Navy => (Brush(SeimeiHandanBranding.DefaultProfile.AccentColorHex), Brushes.White, Brush(185, 194, 208)),
+        SnsCardColorThemeKind.Kinari => (Brush(243, 235, 221), Brush(31, 36, 48), Brush(124, 115, 99)),
         _ => (Brushes.White, Brush(31, 36, 48), Brush(107, 114, 128))
     };
 

@@ -29,7 +29,7 @@ public sealed class SnsCardImageExporter : ISnsCardImageExporter
     public SnsCardExportResult Export(SnsCardExportRequest request)
     {
         // 数理案内（kindのみ）は命式を要しないが、名前の三才ワンポイントは命式が要る。
-        if (request.Template == SnsCardTemplateKind.SansaiNamePoint && request.ReferenceChart is null)
+        if (request.Template == SnsCardTemplateKind.SansaiPoint && request.ReferenceChart is null)
         {
             // Width, height and length are all zero here, and nothing has been created yet, not
             // even the output directory.
@@ -51,13 +51,13 @@ public sealed class SnsCardImageExporter : ISnsCardImageExporter
             case SnsCardTemplateKind.SuriIntroduction:
                 suri = SnsContentBuilder.BuildSuriIntroduction(request.Date);
                 break;
-            case SnsCardTemplateKind.SansaiNamePoint:
+            case SnsCardTemplateKind.SansaiPoint:
                 sansai = SnsContentBuilder.BuildSansaiPoint(request.ReferenceChart!);
                 break;
         }
 
         // SNS/画像はテンプレートごとの専用画像テンプレートで描く（構成は SnsCardElementBuilder を一次情報とする）
-        var element = SnsCardElementBuilder.Build(request.Template, today, suri, sansai, request.ColorTheme, request.Profile, width, height);
+        var element = SnsCardElementBuilder.Build(request.Template, today, suri, sansai, request.ColorTheme, request.Profile ?? SeimeiHandanBranding.DefaultProfile, width, height);
         var fileName = SnsCardFileNaming.BuildFileName(request.Template, request.Date, request.Size, request.ColorTheme);
         var outputPath = Path.Combine(request.OutputDirectory, fileName);
         RenderElementToPng(element, outputPath, width, height);
@@ -69,7 +69,7 @@ public sealed class SnsCardImageExporter : ISnsCardImageExporter
     public IReadOnlyList<SnsCardExportResult> ExportWeek(SnsCardExportRequest request) => [Export(request)];
 
     private static (int Width, int Height) SizeOf(SnsCardSizeKind size) =>
-        size == SnsCardSizeKind.Vertical1080x1920 ? (1080, 1920) : (1080, 1080);
+        size == SnsCardSizeKind.Portrait ? (1080, 1920) : (1080, 1080);
 
     /// <summary>
     /// 要素(SNS画像テンプレート)をサイズへ収めたうえでRenderTargetBitmapに描いてPNG保存する。
