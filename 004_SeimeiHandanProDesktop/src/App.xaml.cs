@@ -627,7 +627,7 @@ public partial class App : System.Windows.Application
             ReadingText: readingText,
             Lines: ShellViewModel.BuildReportLines(chart),
             OutputDirectory: fullDirectory,
-            Practitioner: profile,
+            Profile: profile,
             ChartSvgs: svgs,
             DesignThemeId: designThemeId);
 
@@ -690,7 +690,7 @@ public partial class App : System.Windows.Application
                 Lines: compatLines,
                 OutputDirectory: fullDirectory,
                 Kind: ReportExportKind.Compatibility,
-                Practitioner: profile,
+                Profile: profile,
                 ChartSvgs: compatSvgs,
                 IsTrial: isTrial,
                 DesignThemeId: designThemeId);
@@ -721,7 +721,7 @@ public partial class App : System.Windows.Application
                 Lines: ShellViewModel.BuildReportLines(chart),
                 OutputDirectory: fullDirectory,
                 Kind: kind,
-                Practitioner: profile,
+                Profile: profile,
                 ChartSvgs: sampleSvgs,
                 IsTrial: isTrial,
                 DesignThemeId: designThemeId);
@@ -771,7 +771,7 @@ public partial class App : System.Windows.Application
             Chart: chart,
             RuleSetName: shell.SelectedRuleSetName,
             OutputDirectory: fullDirectory,
-            ReadingLines:
+            SummaryLines:
             [
                 .. ShellViewModel.BuildLifetimeReportLines(chart),
                 .. ShellViewModel.BuildLifetimePremiumDeepDiveLines(chart),
@@ -779,7 +779,7 @@ public partial class App : System.Windows.Application
             ],
             NamingCandidates: namingCandidates,
             ChartSvgs: svgs,
-            Practitioner: profile,
+            Profile: profile,
             IsTrial: isTrial,
             DesignThemeId: designThemeId));
 
@@ -813,7 +813,7 @@ public partial class App : System.Windows.Application
             Lines: ShellViewModel.BuildBusinessReportLines(business),
             OutputDirectory: fullDirectory,
             Kind: ReportExportKind.BusinessName,
-            Practitioner: profile,
+            Profile: profile,
             IsTrial: isTrial,
             DesignThemeId: designThemeId)).GetAwaiter().GetResult();
 
@@ -886,10 +886,10 @@ public partial class App : System.Windows.Application
 
         var namingReq = new SeimeiHandanPro.Core.Domain.NamingRequest(
             GivenCharCount: 2,
-            MinStroke: 1, MaxStroke: 20,
-            RequireSansai: true,
-            PreferredNumbers: null,
-            MaxCandidates: 30);
+            MinStrokePerChar: 1, MaxStrokePerChar: 20,
+            RequireSansaiKichi: true,
+            AvoidNumbers: null,
+            MaxResults: 30);
 
         var candidates = engine.SuggestGivenNames(namePartial, descriptor.Profile, namingReq);
 
@@ -902,7 +902,7 @@ public partial class App : System.Windows.Application
             GivenCharCount: namingReq.GivenCharCount,
             Candidates: candidates,
             OutputDirectory: fullDirectory,
-            Practitioner: profile));
+            Profile: profile));
 
         File.WriteAllText(
             System.IO.Path.Combine(fullDirectory, "naming-batch-pdf-result.json"),
@@ -945,9 +945,9 @@ public partial class App : System.Windows.Application
         var profile = profileStore.Load();
 
         var renameResult = exporter.Export(new RenameComparePdfRequest(
-            Comparison: diff,
+            Diff: diff,
             OutputDirectory: fullDirectory,
-            Practitioner: profile));
+            Profile: profile));
 
         File.WriteAllText(
             System.IO.Path.Combine(fullDirectory, "rename-compare-pdf-result.json"),
@@ -1019,8 +1019,8 @@ public partial class App : System.Windows.Application
             Surname: surname, GivenName: "", SurnameReading: "", GivenReading: "");
 
         var namingReq = new SeimeiHandanPro.Core.Domain.NamingRequest(
-            GivenCharCount: 2, MinStroke: 1, MaxStroke: 20,
-            RequireSansai: true, PreferredNumbers: null, MaxCandidates: 20);
+            GivenCharCount: 2, MinStrokePerChar: 1, MaxStrokePerChar: 20,
+            RequireSansaiKichi: true, AvoidNumbers: null, MaxResults: 20);
 
         var rawCandidates = engine.SuggestGivenNames(partialProfile, descriptor.Profile, namingReq);
 
@@ -1033,9 +1033,9 @@ public partial class App : System.Windows.Application
         var result = exporter.Export(new FamilyNamingPdfRequest(
             Surname: surname,
             Members: members,
-            Candidates: candidates,
+            Rows: candidates,
             OutputDirectory: fullDirectory,
-            Practitioner: profile));
+            Profile: profile));
 
         File.WriteAllText(
             System.IO.Path.Combine(fullDirectory, "family-naming-pdf-result.json"),
@@ -1091,10 +1091,10 @@ public partial class App : System.Windows.Application
 
         var namingReq = new SeimeiHandanPro.Core.Domain.NamingRequest(
             GivenCharCount: Math.Clamp(current.GivenCharacters.Count, 1, 3),
-            MinStroke: 1, MaxStroke: 20,
-            RequireSansai: true,
-            PreferredNumbers: null,
-            MaxCandidates: 5);
+            MinStrokePerChar: 1, MaxStrokePerChar: 20,
+            RequireSansaiKichi: true,
+            AvoidNumbers: null,
+            MaxResults: 5);
 
         var candidates = engine.SuggestGivenNames(partialProfile, descriptor.Profile, namingReq);
 
@@ -1124,13 +1124,12 @@ public partial class App : System.Windows.Application
         var profile = profileStore.Load();
 
         var result = exporter.Export(new DiffReportPdfRequest(
-            Surname: customer.DisplayName,
+            CustomerName: customer.DisplayName,
             Diff: diff,
-            AsOfDate: asOfDate,
-            UseReceptionContainer: false,
+            ReferenceDate: asOfDate,
+            HasSavedHistory: false,
             OutputDirectory: fullDirectory,
-            Practitioner: profile,
-            SuppressQrCode: false));
+            Profile: profile));
 
         File.WriteAllText(
             System.IO.Path.Combine(fullDirectory, "diff-pdf-result.json"),
@@ -1220,8 +1219,7 @@ public partial class App : System.Windows.Application
             CustomerName: chart.DisplayName,
             Entries: entries,
             OutputDirectory: fullDirectory,
-            Practitioner: profile,
-            SuppressQrCode: false));
+            Profile: profile));
 
         File.WriteAllText(
             System.IO.Path.Combine(fullDirectory, "ruleset-comparison-pdf-result.json"),
@@ -1328,8 +1326,7 @@ public partial class App : System.Windows.Application
             Members: members,
             Pairs: pairs,
             OutputDirectory: fullDirectory,
-            Practitioner: profile,
-            SuppressQrCode: false));
+            Profile: profile));
 
         File.WriteAllText(
             System.IO.Path.Combine(fullDirectory, "family-compatibility-pdf-result.json"),
@@ -1397,15 +1394,14 @@ public partial class App : System.Windows.Application
 
         var pdfResult = pdfExporter.Export(new MailReadingPdfRequest(
             CustomerName: customerName,
-            Category: category.Label,
+            CategoryLabel: category.Label,
             TargetChars: targetChars,
-            ReadingText: result.Text,
+            DraftBody: result.Text,
             Greeting: Fill(templates.Greeting),
             Closing: Fill(templates.Closing),
             Disclaimer: Fill(templates.Disclaimer),
             OutputDirectory: fullDirectory,
-            Practitioner: profile,
-            SuppressQrCode: false));
+            Profile: profile));
 
         var inLength = result.CharCount >= result.LowerBound && result.CharCount <= result.UpperBound;
 
@@ -1476,15 +1472,14 @@ public partial class App : System.Windows.Application
         var profile = profileStore.Load();
 
         var pdfResult = exporter.Export(new LecturerKitPdfRequest(
-            Title: "姓名判断 講師キット",
-            CustomerName: chart.DisplayName,
+            MaterialLabel: "姓名判断 講師キット",
+            SampleName: chart.DisplayName,
             Level: level,
             Steps: steps,
-            Faqs: faqs,
-            Questions: quiz,
+            Faq: faqs,
+            Quiz: quiz,
             OutputDirectory: fullDirectory,
-            Practitioner: profile,
-            SuppressQrCode: false));
+            Profile: profile));
 
         var kitResult = new
         {
@@ -1560,7 +1555,7 @@ public partial class App : System.Windows.Application
                 letters.Add(new FollowUpLetterInput(
                     CustomerId: customer.CustomerId,
                     CustomerName: customer.DisplayName,
-                    StatusLine: statusLine,
+                    CurrentStatusLine: statusLine,
                     Events: events,
                     Greeting: Fill(mailTemplates.Greeting, customer.DisplayName),
                     Closing: Fill(mailTemplates.Closing, customer.DisplayName)));
@@ -1591,16 +1586,15 @@ public partial class App : System.Windows.Application
         var practitioner = profileStore.Load();
 
         var pdfResult = exporter.Export(new FollowUpCenterPdfRequest(
-            from: today,
-            until: until,
-            months: months,
-            totalCustomers: allCustomers.Count,
-            letters: letters,
-            noBirthCustomerNames: withoutBirth,
-            disclaimer: Fill(mailTemplates.Disclaimer, ""),
-            outputDirectory: fullDirectory,
-            practitioner: practitioner,
-            suppressQrCode: false));
+            Today: today,
+            ToDate: until,
+            Months: months,
+            TotalCustomerCount: allCustomers.Count,
+            Letters: letters,
+            SkippedCustomerNames: withoutBirth,
+            Disclaimer: Fill(mailTemplates.Disclaimer, ""),
+            OutputDirectory: fullDirectory,
+            Profile: practitioner));
 
         File.WriteAllText(
             System.IO.Path.Combine(fullDirectory, "followup-letter-result.json"),
@@ -1682,7 +1676,7 @@ public partial class App : System.Windows.Application
         var practitioner = profileStore.Load();
 
         var pdfResult = exporter.Export(new PrepSheetPdfRequest(
-            targetDate, appointmentInputs, fullDirectory, practitioner, suppressQrCode: false));
+            targetDate, appointmentInputs, fullDirectory, practitioner));
 
         var sheetResult = new
         {
@@ -1724,9 +1718,9 @@ public partial class App : System.Windows.Application
 
         var template = (templateText ?? "1").Trim() switch
         {
-            "2" => SnsCardTemplateKind.Card2,
-            "3" => SnsCardTemplateKind.Card3,
-            _ => SnsCardTemplateKind.Card1
+            "2" => SnsCardTemplateKind.SuriIntroduction,
+            "3" => SnsCardTemplateKind.SansaiPoint,
+            _ => SnsCardTemplateKind.TodayKanji
         };
         var size = (sizeText ?? "square").Trim().ToLowerInvariant() switch
         {
@@ -1756,11 +1750,11 @@ public partial class App : System.Windows.Application
 
         var request = new SnsCardExportRequest(
             Template: template,
-            Chart: shell.LastChart,
-            TargetDate: targetDate,
+            ReferenceChart: shell.LastChart,
+            Date: targetDate,
             Size: size,
-            Color: color,
-            Practitioner: profile,
+            ColorTheme: color,
+            Profile: profile,
             OutputDirectory: fullDirectory);
 
         if (exportWeek)
@@ -1821,10 +1815,10 @@ public partial class App : System.Windows.Application
 
         var namingReq = new SeimeiHandanPro.Core.Domain.NamingRequest(
             GivenCharCount: 2,
-            MinStroke: 1, MaxStroke: 20,
-            RequireSansai: true,
-            PreferredNumbers: null,
-            MaxCandidates: 30);
+            MinStrokePerChar: 1, MaxStrokePerChar: 20,
+            RequireSansaiKichi: true,
+            AvoidNumbers: null,
+            MaxResults: 30);
 
         var candidates = engine.SuggestGivenNames(namePartial, descriptor.Profile, namingReq);
 
@@ -1846,7 +1840,7 @@ public partial class App : System.Windows.Application
             GivenCharCount: namingReq.GivenCharCount,
             Entries: entries,
             OutputDirectory: fullDirectory,
-            Practitioner: profile));
+            Profile: profile));
 
         File.WriteAllText(
             System.IO.Path.Combine(fullDirectory, "naming-deep-dive-pdf-result.json"),
@@ -1870,7 +1864,7 @@ public partial class App : System.Windows.Application
 
         var format = (formatText ?? "").Trim().ToLowerInvariant() switch
         {
-            "rtf" or "word" => TextReportFormat.Rtf,
+            "rtf" or "word" => TextReportFormat.RtfWord,
             _ => TextReportFormat.PlainText
         };
 
@@ -1899,7 +1893,7 @@ public partial class App : System.Windows.Application
             Lines: lines,
             OutputDirectory: fullDirectory,
             Format: format,
-            Practitioner: profile));
+            Profile: profile));
 
         File.WriteAllText(
             System.IO.Path.Combine(fullDirectory, "text-export-result.json"),
@@ -2025,7 +2019,7 @@ public partial class App : System.Windows.Application
                 {
                     switch (kind)
                     {
-                        case PremiumBatchKind.Reading:
+                        case PremiumBatchKind.Standard:
                         {
                             var text = generator.Generate(chart, "総合");
                             var lines = ShellViewModel.BuildReportLines(chart);
@@ -2044,7 +2038,7 @@ public partial class App : System.Windows.Application
                             extra.AddRange(ShellViewModel.BuildGokakuGuideLines(chart));
                             var r = lifetimeExporter.Export(new SeimeiLifetimeReportPdfRequest(
                                 chart, descriptor.DisplayName, custDir, extra, candidates,
-                                Practitioner: profile));
+                                Profile: profile));
                             resultFiles.Add(new { CustomerId = target.CustomerId, DisplayName = target.DisplayName, Kind = "lifetime", OutputPath = r.OutputPath });
                             break;
                         }
