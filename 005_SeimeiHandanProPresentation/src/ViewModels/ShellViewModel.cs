@@ -12,6 +12,7 @@ using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FortuneKit.Application.Operations;
+using FortuneKit.Licensing;
 using FortuneKit.Presentation.Services;
 using FortuneKit.Presentation.ViewModels;
 using SeimeiHandanPro.Application.RuleSets;
@@ -339,14 +340,6 @@ public partial class ShellViewModel : FortuneShellViewModelBase
 
     [ObservableProperty]
     private ChartPresenter? _presenter;
-
-    /// <summary>
-    /// These last computed results stay null until a chart or compatibility reading has been
-    /// computed.
-    /// </summary>
-    private SeimeiChart? _lastChart;
-
-    private SeimeiCompatibilityResult? _lastCompatibility;
 
     private readonly ExecuteReadingUseCase _executeReading;
 
