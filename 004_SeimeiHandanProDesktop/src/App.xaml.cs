@@ -1109,7 +1109,7 @@ public partial class App : System.Windows.Application
         var givenStrokesText = string.Join("-", topCandidate.GivenStrokes);
         var candidateChart = Core.Services.NamingCandidateAdapter.ToPlaceholderChart(
             partialProfile, descriptor.Profile, topCandidate,
-            givenStrokesText: "提案候補1位（名" + givenStrokesText + "画）",
+            candidateLabel: "提案候補1位（名" + givenStrokesText + "画）",
             masterVersion: "seimei-master-2026-06-17");
 
         var diff = NameDiffBuilder.Build(current, candidateChart);
@@ -1238,14 +1238,14 @@ public partial class App : System.Windows.Application
     private static string BuildRuleSetDiffMemo(SeimeiHandanPro.Core.Domain.CalculationProfile p)
     {
         var parts = new List<string>();
-        parts.Add(p.GlyphStyle == SeimeiHandanPro.Core.Domain.GlyphStyleMode.KyuyoujiAware ? "旧字体" : "新字体");
-        parts.Add(p.RadicalStroke == SeimeiHandanPro.Core.Domain.RadicalStrokeMode.Independent ? "部首独立" : "部首通常");
-        if (p.Reisu == SeimeiHandanPro.Core.Domain.ReisuMode.Excluded)
+        parts.Add(p.GlyphStyle == SeimeiHandanPro.Core.Domain.GlyphStyleMode.Kyujitai ? "旧字体" : "新字体");
+        parts.Add(p.RadicalStroke == SeimeiHandanPro.Core.Domain.RadicalStrokeMode.KangxiIndependent ? "部首独立" : "部首通常");
+        if (p.Reisu == SeimeiHandanPro.Core.Domain.ReisuMode.Disabled)
         {
             parts.Add("霊数なし");
         }
 
-        if (p.Gaikaku == SeimeiHandanPro.Core.Domain.GaikakuMode.Sum)
+        if (p.Gaikaku == SeimeiHandanPro.Core.Domain.GaikakuMode.HeadPlusTail)
         {
             parts.Add("外格=姓頭+名尾");
         }
@@ -2060,7 +2060,7 @@ public partial class App : System.Windows.Application
                             var givenStrokesText = string.Join("-", topCandidate.GivenStrokes);
                             var candidateChart = SeimeiHandanPro.Core.Services.NamingCandidateAdapter.ToPlaceholderChart(
                                 partialProfile, descriptor.Profile, topCandidate,
-                                givenStrokesText: "提案候補1位（名" + givenStrokesText + "画）",
+                                candidateLabel: "提案候補1位（名" + givenStrokesText + "画）",
                                 masterVersion: "seimei-master-2026-06-17");
                             var diff = SeimeiHandanPro.Core.Services.NameDiffBuilder.Build(chart, candidateChart);
                             var r = diffExporter.Export(new DiffReportPdfRequest(

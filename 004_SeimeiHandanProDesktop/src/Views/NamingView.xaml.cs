@@ -3,7 +3,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using SeimeiHandanPro.Desktop.ViewModels;
 
 namespace SeimeiHandanPro.Desktop.Views;
 

@@ -4,8 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using SeimeiHandanPro.Desktop.ViewModels;
-using SeimeiHandanPro.Rulesets.Operations;
 
 namespace SeimeiHandanPro.Desktop.Views;
 

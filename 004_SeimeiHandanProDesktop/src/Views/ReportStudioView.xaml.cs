@@ -4,11 +4,8 @@
  */
 using System.Windows.Controls;
 using System.Windows.Media.Media3D;
-using SeimeiHandanPro.Desktop.ViewModels;
 using SeimeiHandanPro.Presentation;
-using SeimeiHandanPro.Presentation.Viewport;
 using SeimeiHandanPro.Rulesets;
-using SeimeiHandanPro.Rulesets.Operations;
 
 namespace SeimeiHandanPro.Desktop.Views;
 

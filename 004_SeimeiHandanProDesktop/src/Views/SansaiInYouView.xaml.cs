@@ -2,7 +2,6 @@
  * Code-behind that only loads the control's layout from its XAML.
  */
 using System.Windows.Controls;
-using SeimeiHandanPro.Desktop.ViewModels;
 
 namespace SeimeiHandanPro.Desktop.Views;
 

@@ -3,7 +3,6 @@
  */
 using System.Windows.Controls;
 using Microsoft.Win32;
-using SeimeiHandanPro.Desktop.ViewModels;
 
 namespace SeimeiHandanPro.Desktop.Views;
 
