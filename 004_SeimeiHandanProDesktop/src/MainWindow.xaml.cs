@@ -1,7 +1,7 @@
 /*
  * Shell window that shows one screen at a time in PageHost and follows
  * ShellViewModel.SelectedScreen through its PropertyChanged event. ResolveView maps each screen to
- * a view key, folding ChartDetails into Chart and ResultComparison into RuleSetSettings, and
+ * a view key, folding ChartDetails into ChartWorkbench and MasterDataManagement into RuleSetSettings, and
  * returns the cached view or creates a new one. ShowScreen then restores the tab position on
  * tabbed views from indices remembered by the Request methods, which navigation may call before or
  * after the switch. At construction the window is sized to the work area, and it can render itself
@@ -88,7 +88,7 @@ public partial class MainWindow : FluentWindow
 
         if (view is RuleSetSettingsView settings)
         {
-            // This view hosts both its own screen and ResultComparison, so the tab is chosen from
+            // This view hosts both its own screen and MasterDataManagement, so the tab is chosen from
             // the screen alone and no index is remembered for it.
             settings.SelectTabFor(screen);
         }

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 namespace SeimeiHandanPro.Desktop.Views;
 
 /// <summary>
-/// 実践道具ハブ（SNS / GIF / PDF の3タブ）。
+/// 実践道具ハブ（予約・売上 / 業務ツール / 誕生日アラートの3タブ）。
 /// </summary>
 public partial class PracticeView : UserControl
 {
@@ -16,7 +16,7 @@ public partial class PracticeView : UserControl
         InitializeComponent();
     }
 
-    /// <summary>起動直後などにタブを切り替える（0=SNS / 1=GIF / 2=PDF）。</summary>
+    /// <summary>起動直後などにタブを切り替える（0=予約・売上 / 1=業務ツール / 2=誕生日アラート）。</summary>
     public void SelectTab(int index)
     {
         // Out-of-range indices snap to the nearest tab, so 7 with three tabs selects index 2.

@@ -19,7 +19,7 @@ public partial class RuleSetSettingsView : UserControl
     /// <summary>入口の種類に応じて開く既定タブを決める。</summary>
     public void SelectTabFor(AppScreen screen)
     {
-        // Only CrawlerManagement opens index 1; every other screen value opens index 0.
+        // Only MasterDataManagement opens index 1; every other screen value opens index 0.
         RuleSetTabs.SelectedIndex = screen == AppScreen.MasterDataManagement ? 1 : 0;
     }
 }
