@@ -246,6 +246,19 @@ public sealed class ShellViewModelTests : IDisposable
         Assert.Equal(AppScreen.ManualActivation, Shell.SelectedScreen);
     }
 
+    [Fact]
+    public void Trial_AiAssistantAndSocialPost_AnswerOnlyThatTheyAreForTheFullEdition()
+    {
+        Shell.AskLearningQuestionCommand.ExecuteAsync("人格って何？").GetAwaiter().GetResult();
+        Shell.GenerateSocialPostCommand.ExecuteAsync(null).GetAwaiter().GetResult();
+
+        Assert.Equal(AppScreen.AiAssistant, Shell.SelectedScreen);
+        Assert.Equal(["人格って何？", "AIアシスタントは製品版でご利用いただけます（設定→ライセンス）。"],
+            Shell.ChatMessages.Where(m => !m.IsWelcome).Select(m => m.Text));
+        Assert.Equal("SNS投稿下書きは製品版でご利用いただけます（設定→ライセンス）。", Shell.SocialPostStatus);
+        Assert.Null(Shell.SocialPostDraftText);
+    }
+
     private static string ToBase64(string base64Url)
     {
         var s = base64Url.Replace('-', '+').Replace('_', '/');

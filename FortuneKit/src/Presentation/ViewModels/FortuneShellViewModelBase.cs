@@ -4,7 +4,8 @@
  * assistant chat, the social-post draft, the practitioner profile and the PDF save settings. The
  * constructor only stores the services; the derived shell calls LoadBranding, RunDiagnostics,
  * RefreshLicense, LoadPdfSettings and RouteToStartScreen itself, once its own lists exist.
- * IsActivated comes from the licence status; changing it calls OnActivationStateChanged at once.
+ * IsActivated comes from the licence status, read at start without OnActivationStateChanged (the
+ * derived constructor applies its restrictions next); a later change calls that hook at once.
  */
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -145,7 +146,7 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
     {
         var status = _getLicenseStatus.Execute();
         LicenseState = status.Detail;
-        IsActivated = status.IsActivated;
+        _isActivated = status.IsActivated;
     }
 
     [RelayCommand]
@@ -165,10 +166,15 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
     private void Activate()
     {
         var status = _activateLicense.Execute(ActivationTokenInput.Trim());
+        if (!status.IsActivated)
+        {
+            StatusMessage = "認証できませんでした: " + status.Detail;
+            return;
+        }
         LicenseState = status.Detail;
-        IsActivated = status.IsActivated;
-        StatusMessage = status.IsActivated ? "ライセンスを認証しました。" : "認証できませんでした: " + status.Detail;
-        if (status.IsActivated) NavigateToDashboard();
+        IsActivated = true;
+        StatusMessage = "ライセンスを認証しました。";
+        NavigateToDashboard();
     }
 
     // ---- 起動・初回診断 ----
@@ -322,14 +328,7 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
 
     protected void LoadBranding()
     {
-        try
-        {
-            _profile = _profileStore.Load();
-        }
-        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or System.Text.Json.JsonException)
-        {
-            _profile = DefaultProfile;
-        }
+        _profile = _profileStore.Load();
         BrandName = _profile.Brand;
         PractitionerName = _profile.PractitionerName;
         PractitionerContact = _profile.Contact;
