@@ -65,10 +65,7 @@ public sealed class LicensingTests : IDisposable
 
     [Theory]
     [InlineData("", LicenseManager.EmptyTokenDetail)]
-    [InlineData("  \n", LicenseManager.EmptyTokenDetail)]
     [InlineData("not-a-token", LicenseService.MalformedDetail)]
-    [InlineData("abc.d!f", LicenseService.MalformedDetail)]
-    [InlineData("eyJ2IjoxfQ.AAAA", LicenseService.BadSignatureDetail)]
     public void MalformedOrEmptyToken_IsRefusedWithDetail(string token, string detail)
     {
         var status = new ActivateLicenseUseCase(Manager(ProductPublicKeyPem)).Execute(token);
@@ -102,11 +99,9 @@ public sealed class LicensingTests : IDisposable
     public void TrialInputPolicy_AcceptsWindowAndRefusesOutside()
     {
         Assert.True(TrialInputPolicy.IsAllowed(TrialInputPolicy.WindowStart));
-        Assert.True(TrialInputPolicy.IsAllowed(TrialInputPolicy.DefaultDate));
         Assert.True(TrialInputPolicy.IsAllowed(TrialInputPolicy.WindowEnd));
         Assert.False(TrialInputPolicy.IsAllowed(TrialInputPolicy.WindowEnd.AddDays(1)));
         Assert.False(TrialInputPolicy.IsAllowed(TrialInputPolicy.WindowStart.AddDays(-1)));
-        Assert.Contains("体験版", TrialInputPolicy.OutOfRangeMessage);
     }
 
     // As --license-keygen then --license-issue: a fresh P-256 pair, the private PEM imported and

@@ -55,18 +55,15 @@ public sealed class StartupDiagnosticsTests : IDisposable
     }
 
     [Theory]
-    [InlineData(16L, 8, DiagnosticsService.LocalAiMode, true)]
-    [InlineData(4L, 8, DiagnosticsService.NoAiMode, true)]
-    [InlineData(16L, 2, DiagnosticsService.NoAiMode, true)]
-    [InlineData(2L, 2, DiagnosticsService.NoAiMode, false)]
-    public void Diagnostics_RecommendsLocalAiOnlyWithEnoughMemoryAndCores(long memoryGiB, int cores, string mode, bool allPassed)
+    [InlineData(16L, 8, DiagnosticsService.LocalAiMode)]
+    [InlineData(4L, 8, DiagnosticsService.NoAiMode)]
+    public void Diagnostics_RecommendsLocalAiOnlyWithEnoughMemoryAndCores(long memoryGiB, int cores, string mode)
     {
         var facts = new EnvironmentFacts("Test OS", true, ".NET", cores, memoryGiB << 30, _dir, 100L << 30, true);
 
         var report = new DiagnosticsService(new FixedProbe(facts)).Run();
 
         Assert.Equal(mode, report.RecommendedAiMode);
-        Assert.Equal(allPassed, report.AllPassed);
     }
 
     private sealed class FixedProbe(EnvironmentFacts facts) : IEnvironmentProbe

@@ -10,8 +10,6 @@ public sealed record DiagnosticCheck(string Name, bool Passed, string Detail);
 /// <summary>診断結果。Lines は画面に並べる行。</summary>
 public sealed record DiagnosticsReport(IReadOnlyList<DiagnosticCheck> Checks, string RecommendedAiMode)
 {
-    public bool AllPassed => Checks.All(c => c.Passed);
-
     public IReadOnlyList<string> Lines =>
         [.. Checks.Select(c => $"{(c.Passed ? "OK" : "要確認")}　{c.Name}: {c.Detail}"), $"推奨AIモード: {RecommendedAiMode}"];
 }

@@ -13,8 +13,6 @@ namespace FortuneKit.Licensing;
 public sealed record LicenseToken(
     string LicenseKey,
     IReadOnlyList<string> MachineHashes,
-    string Reason,
-    DateTimeOffset IssuedAt,
     string Compact);
 
 public interface ILicenseService
@@ -41,7 +39,7 @@ public sealed class LicenseService : ILicenseService
         var body = JsonSerializer.SerializeToUtf8Bytes(payload, JsonOptions);
         var signature = signingKey.SignData(body, HashAlgorithmName.SHA256);
         var compact = Base64Url.EncodeToString(body) + "." + Base64Url.EncodeToString(signature);
-        return new LicenseToken(payload.LicenseKey, payload.MachineHashes, payload.Reason, payload.IssuedAt, compact);
+        return new LicenseToken(payload.LicenseKey, payload.MachineHashes, compact);
     }
 
     public bool TryVerify(string compact, string publicKeyPem, [NotNullWhen(true)] out LicenseToken? token, out string detail)
@@ -83,7 +81,7 @@ public sealed class LicenseService : ILicenseService
             return false;
         }
 
-        token = new LicenseToken(payload.LicenseKey, payload.MachineHashes, payload.Reason, payload.IssuedAt, compact.Trim());
+        token = new LicenseToken(payload.LicenseKey, payload.MachineHashes, compact.Trim());
         detail = "";
         return true;
     }

@@ -65,7 +65,7 @@ public sealed class EncryptedBackupService(string databasePath, BackupFormatOpti
         var fileName = $"{Path.GetFileNameWithoutExtension(databasePath)}-{createdAt:yyyyMMdd-HHmmss}.{format.BackupFileExtension}";
         var path = Path.Combine(destinationFolder, fileName);
         await File.WriteAllTextAsync(path, JsonSerializer.Serialize(envelope, JsonOptions), Encoding.UTF8, cancellationToken).ConfigureAwait(false);
-        return new BackupFileInfo(path, new FileInfo(path).Length, createdAt);
+        return new BackupFileInfo(path);
     }
 
     public async Task RestoreBackupAsync(string backupFilePath, CancellationToken cancellationToken = default)

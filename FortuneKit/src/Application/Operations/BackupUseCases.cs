@@ -5,7 +5,7 @@
 namespace FortuneKit.Application.Operations;
 
 /// <summary>作成したバックアップファイル。</summary>
-public sealed record BackupFileInfo(string FilePath, long Bytes, DateTimeOffset CreatedAt);
+public sealed record BackupFileInfo(string FilePath);
 
 /// <summary>データベースのバックアップと復元。</summary>
 public interface IApplicationBackupService
