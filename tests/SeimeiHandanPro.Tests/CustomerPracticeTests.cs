@@ -69,6 +69,30 @@ public sealed class CustomerPracticeTests : IDisposable
     }
 
     [Fact]
+    public async Task SeedCustomers_AsAppRunSeedCustomers_AreStoredWithBirthDateAndGender()
+    {
+        var repo = Customers();
+        await new InitializeCustomerStoreUseCase(repo).ExecuteAsync();
+        var createUseCase = new CreateCustomerUseCase(repo);
+        var samples = new (string Name, string Kana, int Y, int M, int D, Gender G)[]
+        {
+            ("検証家族 父", "けんしょうかぞく ちち", 1968, 3, 12, Gender.Male),
+            ("検証家族 母", "けんしょうかぞく はは", 1971, 9, 4, Gender.Female),
+        };
+        foreach (var s in samples)
+        {
+            await createUseCase.ExecuteAsync(new CreateCustomerRequest(
+                s.Name, s.Kana, new DateOnly(s.Y, s.M, s.D), null, s.G, "", "検証用サンプル顧客（--seed-customers）"));
+        }
+
+        var stored = await new SearchCustomersUseCase(repo).ExecuteAsync(new CustomerSearchQuery("けんしょう", 500, 0));
+
+        Assert.Equal(2, stored.Count);
+        var father = Assert.Single(stored, c => c.DisplayName == "検証家族 父");
+        Assert.Equal((new DateOnly(1968, 3, 12), Gender.Male), (father.BirthDate, father.Gender));
+    }
+
+    [Fact]
     public async Task Appointments_ListNewestFirst_RevenueSummary_AndMonthlyRevenue()
     {
         var repo = Practice();
