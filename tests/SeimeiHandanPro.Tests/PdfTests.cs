@@ -45,7 +45,8 @@ public sealed class PdfTests : IDisposable
         new("一生の見取り図", "人格", $"{c.Grids.Person.Strokes}画", "主運"),
     ];
 
-    private static string PdfText(string path)
+    /// <summary>The PDF's text without white space, read with poppler's pdftotext.</summary>
+    internal static string PdfText(string path)
     {
         var start = new ProcessStartInfo("pdftotext", ["-layout", "-enc", "UTF-8", path, "-"])
         {

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Text;
 using System.Text.Json;
 using FortuneKit.Application.Customers;
@@ -280,28 +279,14 @@ public sealed class ShellViewModelTests : IDisposable
         foreach (var path in new[] { standard, lifetime })
         {
             Assert.Equal(_harness.Picker.Folder, Path.GetDirectoryName(path));
-            Assert.Equal(PdfPageCounter.Count(path), PdfText(path).Split("体験版SAMPLE").Length - 1);
+            Assert.Equal(PdfPageCounter.Count(path), PdfTests.PdfText(path).Split("体験版SAMPLE").Length - 1);
         }
-        Assert.Contains("第3章（製品版でご覧いただけます）", PdfText(lifetime));
-        Assert.DoesNotContain("初年運（地格）", PdfText(lifetime));
+        Assert.Contains("第3章（製品版でご覧いただけます）", PdfTests.PdfText(lifetime));
+        Assert.DoesNotContain("初年運（地格）", PdfTests.PdfText(lifetime));
         Assert.Equal(_harness.Picker.Folder, new JsonAppStateStore(_harness.AppFile("app-state.json")).Load().LastPdfFolder);
         Assert.NotEmpty(Shell.PreviewPages);
         Assert.All(Shell.PreviewPages, png => Assert.Equal("\x89PNG", Encoding.Latin1.GetString(png, 0, 4)));
         Assert.StartsWith($"全{Shell.PreviewPages.Count}ページ", Shell.PreviewStatus);
-    }
-
-    /// <summary>The PDF's text without white space (poppler's pdftotext, as the PDF tests read it).</summary>
-    private static string PdfText(string path)
-    {
-        var start = new ProcessStartInfo("pdftotext", ["-layout", "-enc", "UTF-8", path, "-"])
-        {
-            RedirectStandardOutput = true,
-            StandardOutputEncoding = Encoding.UTF8,
-        };
-        using var process = Process.Start(start)!;
-        var text = process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
-        return string.Concat(text.Where(c => !char.IsWhiteSpace(c)));
     }
 
     [Fact]
