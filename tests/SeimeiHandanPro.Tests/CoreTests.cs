@@ -30,6 +30,10 @@ public class CoreTests
         Assert.Equal("○○●●", chart.InYou.Pattern);
         Assert.NotEqual(Fortune.未確定, chart.OverallFortune);
         Assert.Empty(chart.Warnings);
+
+        // 海 通常9画（氵3＋毎6）
+        var plain = Chart("海", "太郎", Kumazaki with { RadicalStroke = RadicalStrokeMode.DictionaryNormal });
+        Assert.Equal(9, plain.SurnameCharacters[0].Strokes);
     }
 
     [Fact]

@@ -38,7 +38,7 @@ public static class KanjiStrokeMaster
         ["橋"] = new(16, 16, "golden"),
         ["林"] = new(8, 8, "golden"),
         ["空"] = new(8, 8, "golden"),
-        ["海"] = new(10, 11, "radical"),
+        ["海"] = new(9, 11, "radical"),
         ["陽"] = new(12, 17, "radical"),
         ["邊"] = new(19, 19, "variant"),
         ["邉"] = new(17, 17, "variant"),
