@@ -133,7 +133,7 @@ public sealed class JsonCockpitNoteStore : ICockpitNoteStore
     private void WriteAll(Dictionary<string, List<CockpitNoteEntry>> map)
     {
         // Path.GetDirectoryName returns null for a root path, which is rejected here.
-        Directory.CreateDirectory(Path.GetDirectoryName(_path) ?? throw new InvalidOperationException("鑑定メモの保存先が不正です。"));
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_path)) ?? throw new InvalidOperationException("鑑定メモの保存先が不正です。"));
         var tempPath = _path + ".tmp";
         File.WriteAllText(tempPath, System.Text.Json.JsonSerializer.Serialize(map, Options));
         // The JSON goes to a .tmp file first and is then moved over the target, so the old file

@@ -67,10 +67,10 @@ public static class IcsCalendarBuilder
     private static void Line(System.Text.StringBuilder sb, string text) => sb.Append(text).Append("\r\n");
 
     /// <summary>
-    /// DateTimeOffset を TZ オフセットなしの ICS 日時表記に整形する（オフセットは捨てる）。
+    /// DateTimeOffset をこの端末のローカル時刻に直し、TZ オフセットなしの ICS 日時表記に整形する。
     /// </summary>
     private static string FormatLocal(DateTimeOffset dt)
-        => dt.ToString("yyyyMMdd'T'HHmmss", System.Globalization.CultureInfo.InvariantCulture);
+        => dt.LocalDateTime.ToString("yyyyMMdd'T'HHmmss", System.Globalization.CultureInfo.InvariantCulture);
 
     /// <summary>RFC5545 に従い、改行・カンマ・セミコロン・バックスラッシュをエスケープする。</summary>
     public static string EscapeIcsText(string text)
