@@ -166,6 +166,7 @@ public sealed class ShellViewModelTests : IDisposable
         Assert.Equal(AppScreen.IntakeExecution, Shell.SelectedScreen);
         Assert.Equal("佐藤 太郎", Shell.LastChart!.Input.DisplayName);
         Assert.Same(Shell.LastChart, Shell.Presenter!.Chart);
+        Assert.EndsWith("・霊数あり）", Shell.Presenter.EffectiveNote);
         Assert.EndsWith("製品版の機能です。", Shell.PreviewText);
         Assert.Contains("※体験版では、サンプル鑑定（佐藤 太郎 様）", Shell.ReadingEditorText);
         Assert.Equal("姓名判断プロプレミアム鑑定ソフト 体験版", Shell.ProductName);

@@ -462,23 +462,26 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             // it only when it is empty.
             RebuildRuleSetComparison(request);
             // 鑑定セッションとして保存
+            string? saveError = null;
             if (SelectedCustomer is not null)
             {
                 try
                 {
                     // The session is saved only when a customer is selected, and a failed save
-                    // does not undo or hide the reading that was shown.
+                    // does not undo or hide the reading that was shown; the status tells of it.
                     await _createReadingSession.ExecuteAsync(new CreateReadingSessionRequest(
                         SelectedCustomer.CustomerId,
                         SelectedRuleSetId,
                         IntakeThemeText));
                 }
-                catch { }
+                catch (Exception ex) { saveError = ex.Message; }
             }
             // Must follow the text updates, because RefreshCockpit reads ReadingEditorText.
             RefreshCockpit();
 
-            StatusMessage = "鑑定を実行しました。";
+            StatusMessage = saveError is null
+                ? "鑑定を実行しました。"
+                : "鑑定を実行しましたが、鑑定履歴の保存に失敗しました: " + saveError;
             // Navigation to the chart happens only on success; any exception leaves the current
             // screen and shows the message.
             SelectedScreen = AppScreen.ChartWorkbench;

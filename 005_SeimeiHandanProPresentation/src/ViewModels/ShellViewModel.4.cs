@@ -278,15 +278,21 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             PreviewStatus = $"全{pages.Count}ページ ／ デザイン: {themeName}（出力と同じ実ページ）";
         }
         catch (Exception ex) { PreviewStatus = "プレビュー生成でエラー: " + ex.Message; }
-        finally { IsPreviewBusy = false; }
+        finally
+        {
+            IsPreviewBusy = false;
+            // A design change during the render redraws once more, now in the new design.
+            if (_previewRedrawPending) { _previewRedrawPending = false; _ = RefreshPreviewAsync(_previewKind); }
+        }
     }
 
     /// <summary>デザインを切り替えたら、表示中のプレビューを新デザインで作り直す。</summary>
     protected override void OnDesignThemeChanged()
     {
-        // Only redraws when a preview exists or is being made. The task is discarded, and its
-        // errors are caught inside RefreshPreviewAsync.
-        if (PreviewPages.Count > 0 || IsPreviewBusy) _ = RefreshPreviewAsync(_previewKind);
+        // Only redraws when a preview exists or is being made; one being made is redrawn when it
+        // ends. The task is discarded, and its errors are caught inside RefreshPreviewAsync.
+        if (IsPreviewBusy) _previewRedrawPending = true;
+        else if (PreviewPages.Count > 0) _ = RefreshPreviewAsync(_previewKind);
     }
 
     /// <summary>

@@ -208,9 +208,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
                     LastReading: string.IsNullOrWhiteSpace(d.LastReadingTheme) ? "未実行" : d.LastReadingTheme));
             }
         }
-        catch
+        catch (Exception ex)
         {
-            // Empty store is acceptable at startup.
+            StatusMessage = "顧客一覧の読み込みに失敗しました: " + ex.Message;
         }
 
         // Trial mode throws away whatever loaded and shows only the single sample customer.

@@ -338,6 +338,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// </summary>
     private string _previewKind = "standard";
 
+    private bool _previewRedrawPending;
+
     [ObservableProperty]
     private ChartPresenter? _presenter;
 
