@@ -1560,7 +1560,10 @@ public partial class App : System.Windows.Application
                     Greeting: Fill(mailTemplates.Greeting, customer.DisplayName),
                     Closing: Fill(mailTemplates.Closing, customer.DisplayName)));
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine($"{customer.DisplayName}: {ex.Message}");
+            }
         }
 
         var eventTotal = letters.Sum(l => l.Events.Count);

@@ -3,7 +3,8 @@
  * public key used to check license signatures, the text used by AI polishing and chat, the
  * database options, the local AI model details and the backup file format. Path properties are
  * rebuilt from LocalApplicationData on every read. CreateDataOptions lets two environment
- * variables override the database folder and key, and falls back to fixed defaults otherwise.
+ * variables override the database folder and key, and falls back to the default folder and a
+ * random key kept in the app folder otherwise.
  */
 using System;
 using System.IO;
@@ -101,9 +102,22 @@ internal static class SeimeiHandanAppPlatform
 
         var envKey = Environment.GetEnvironmentVariable("SEIMEI_PRO_DB_KEY");
         // The key follows the same rule: a non-blank SEIMEI_PRO_DB_KEY, after trimming, takes
-        // priority over the derived key.
-        var key = string.IsNullOrWhiteSpace(envKey) ? DeriveLocalDevelopmentKey() : envKey.Trim();
+        // priority over the local key.
+        var key = string.IsNullOrWhiteSpace(envKey) ? LoadOrCreateLocalKey(dbPath) : envKey.Trim();
         return new SqliteDataOptions(dbPath, key);
+    }
+
+    private static string LoadOrCreateLocalKey(string dbPath)
+    {
+        // The key is 32 random bytes kept in the app folder, apart from the database and its
+        // backups. A database made before the key file keeps the derived key it was written with.
+        var keyPath = Path.Combine(LocalAppDataRoot, "db.key");
+        if (File.Exists(keyPath)) return File.ReadAllText(keyPath).Trim();
+        if (File.Exists(dbPath)) return DeriveLocalDevelopmentKey();
+        var key = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
+        Directory.CreateDirectory(LocalAppDataRoot);
+        File.WriteAllText(keyPath, key);
+        return key;
     }
 
     private static string DeriveLocalDevelopmentKey()
