@@ -222,9 +222,9 @@ public static class KanaStrokeMaster
 
         // Direct hits include the voiced iteration marks ヾ and ゞ. These are listed explicitly, so
         // their counts come from the table and not from decomposition.
-        if (_base.TryGetValue(glyph, out int cp))
+        if (_base.TryGetValue(glyph, out int strokes))
         {
-            return cp;
+            return strokes;
         }
 
         // Voiced kana such as が have no table entry and are derived in Decompose.
