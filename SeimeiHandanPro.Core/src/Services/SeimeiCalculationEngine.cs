@@ -24,15 +24,15 @@ public sealed class SeimeiCalculationEngine : ISeimeiCalculationEngine
 {
     public SeimeiChart Calculate(NameProfile profile, CalculationProfile calc)
     {
-        var highlights = new List<string>();
+        var warnings = new List<string>();
         (IReadOnlyList<Character> surname, IReadOnlyList<Character> given) =
-            StrokeResolver.ResolveName(profile, calc, highlights);
+            StrokeResolver.ResolveName(profile, calc, warnings);
 
         // An empty surname does not stop the calculation; the chart is still built and the message
-        // is only added to the highlights.
+        // is only added to the warnings.
         if (surname.Count == 0)
         {
-            highlights.Add("姓が空です。氏名を確認してください。");
+            warnings.Add("姓が空です。氏名を確認してください。");
         }
 
         var grids = BuildGrids(surname, given, calc);
@@ -53,7 +53,7 @@ public sealed class SeimeiCalculationEngine : ISeimeiCalculationEngine
             InYou: inYou,
             TotalStrokes: totalStrokes,
             OverallFortune: overall,
-            Warnings: highlights,
+            Warnings: warnings,
             MasterVersion: MasterVersion);
     }
 
@@ -146,18 +146,18 @@ public sealed class SeimeiCalculationEngine : ISeimeiCalculationEngine
 
     private static GridValue MakeGrid(GridKind kind, int strokes, string extraNote)
     {
-        var k = Kikkyo81Master.Lookup(strokes);
+        var entry = Kikkyo81Master.Lookup(strokes);
         // The reisu or mode note comes first, and the lookup table's note is joined after it with
         // "／" only when both are non-empty.
-        string note = string.IsNullOrEmpty(extraNote) ? k.Note : (string.IsNullOrEmpty(k.Note) ? extraNote : extraNote + "／" + k.Note);
+        string note = string.IsNullOrEmpty(extraNote) ? entry.Note : (string.IsNullOrEmpty(entry.Note) ? extraNote : extraNote + "／" + entry.Note);
         return new GridValue(
             Kind: kind,
             Strokes: strokes,
-            LookupNumber: k.Number,
-            Fortune: k.Fortune,
+            LookupNumber: entry.Number,
+            Fortune: entry.Fortune,
             Element: SeimeiCodes.ElementOf(strokes),
             InYou: SeimeiCodes.InYouOf(strokes),
-            Meaning: k.Meaning,
+            Meaning: entry.Meaning,
             Note: note);
     }
     #endregion
@@ -280,10 +280,10 @@ public sealed class SeimeiCalculationEngine : ISeimeiCalculationEngine
     /// </summary>
     public IReadOnlyList<NamingCandidate> SuggestGivenNames(NameProfile surname, CalculationProfile calc, NamingRequest request)
     {
-        var highlights = new List<string>();
-        // Only the surname is resolved, with the given name blanked; the highlights collected here
+        var warnings = new List<string>();
+        // Only the surname is resolved, with the given name blanked; the warnings collected here
         // are discarded.
-        var (surnameChars, _) = StrokeResolver.ResolveName(surname with { GivenName = string.Empty }, calc, highlights);
+        var (surnameChars, _) = StrokeResolver.ResolveName(surname with { GivenName = string.Empty }, calc, warnings);
 
         // A surname containing any unresolved character yields no candidates, since every grid
         // depends on the surname strokes.
@@ -294,13 +294,13 @@ public sealed class SeimeiCalculationEngine : ISeimeiCalculationEngine
 
         // GivenCharCount is clamped to 1–3 and used as the exact number of given-name characters.
         // The stroke range is at least 1, and its upper bound is never below its lower bound.
-        int countMin = System.Math.Clamp(request.GivenCharCount, 1, 3);
+        int charCount = System.Math.Clamp(request.GivenCharCount, 1, 3);
         int strokeMin = System.Math.Max(1, request.MinStrokePerChar);
         int strokeMax = System.Math.Max(strokeMin, request.MaxStrokePerChar);
         var avoid = request.AvoidNumbers is null ? new HashSet<int>() : new HashSet<int>(request.AvoidNumbers);
 
         var candidates = new List<NamingCandidate>();
-        foreach (var combo in EnumerateCombos(countMin, strokeMin, strokeMax))
+        foreach (var combo in EnumerateCombos(charCount, strokeMin, strokeMax))
         {
             var given = combo.Select(s => new Character(string.Empty, string.Empty, s, StrokeSource.Manual, "naming")).ToList();
             var grids = BuildGrids(surnameChars, given, calc);
@@ -406,8 +406,8 @@ public sealed class SeimeiCalculationEngine : ISeimeiCalculationEngine
         var elemTotalB = b.Grids.Total.Element;
         int totalHarmony = ElementHarmony(elemTotalA, elemTotalB, "総格", highlights);
 
-        int daiHarmony = ElementHarmony(a.Grids.Heaven.Element, b.Grids.Heaven.Element, "天格", highlights);
-        int chiHarmony = ElementHarmony(a.Grids.Earth.Element, b.Grids.Earth.Element, "地格", highlights);
+        int heavenHarmony = ElementHarmony(a.Grids.Heaven.Element, b.Grids.Heaven.Element, "天格", highlights);
+        int earthHarmony = ElementHarmony(a.Grids.Earth.Element, b.Grids.Earth.Element, "地格", highlights);
         int outerHarmony = ElementHarmony(a.Grids.Outer.Element, b.Grids.Outer.Element, "外格", highlights);
 
         // 双方の三才配置の吉凶点を平均する
@@ -419,7 +419,7 @@ public sealed class SeimeiCalculationEngine : ISeimeiCalculationEngine
         // each at most 95. Example: every element pair 比和 (75) and both sansai 吉 (78) gives 756/10
         // = 75.6, which rounds to 76 and falls in the 吉 band. Math.Round rounds halves to even.
         int score = System.Math.Clamp((int)System.Math.Round((personHarmony * 3 + totalHarmony * 2 + sansaiHarmony * 2 +
-                       chiHarmony + outerHarmony + daiHarmony) / 10d), 0, 100);
+                       earthHarmony + outerHarmony + heavenHarmony) / 10d), 0, 100);
 
         var fortune = score switch
         {
@@ -442,8 +442,8 @@ public sealed class SeimeiCalculationEngine : ISeimeiCalculationEngine
             Summary: summary,
             PersonScore: personHarmony,
             TotalScore: totalHarmony,
-            HeavenScore: daiHarmony,
-            EarthScore: chiHarmony,
+            HeavenScore: heavenHarmony,
+            EarthScore: earthHarmony,
             OuterScore: outerHarmony,
             SansaiScore: sansaiHarmony);
     }
