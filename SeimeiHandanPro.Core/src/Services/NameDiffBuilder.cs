@@ -92,16 +92,16 @@ public static class NameDiffBuilder
         // alert lists built below.
         foreach (var kind in SeimeiCodes.AllGrids)
         {
-            var b = before.Grids[kind];
-            var a = after.Grids[kind];
+            var beforeGrid = before.Grids[kind];
+            var afterGrid = after.Grids[kind];
 
             // Strokes and fortune are compared separately. A grid can change its strokes yet keep
             // its fortune, giving StrokesChanged true with direction 変化なし.
-            var strokesChanged = b.Strokes != a.Strokes;
-            var fortuneChanged = b.Fortune != a.Fortune;
+            var strokesChanged = beforeGrid.Strokes != afterGrid.Strokes;
+            var fortuneChanged = beforeGrid.Fortune != afterGrid.Fortune;
             // The direction string is the only input to the tallies. 変化なし adds to neither, so
             // ImprovedGridCount plus WorsenedGridCount can be less than the number of rows.
-            var direction = Direction(b.Fortune, a.Fortune);
+            var direction = Direction(beforeGrid.Fortune, afterGrid.Fortune);
 
             // Example: 凶 (rank 2) to 吉 (rank 4) is 改善 and counts here; 大吉 (5) to 半吉 (3) is 悪化 and
             // counts below.
@@ -116,10 +116,10 @@ public static class NameDiffBuilder
 
             rows.Add(new GridDiffRow(
                 Kind: kind,
-                BeforeStrokes: b.Strokes,
-                AfterStrokes: a.Strokes,
-                BeforeFortune: b.Fortune,
-                AfterFortune: a.Fortune,
+                BeforeStrokes: beforeGrid.Strokes,
+                AfterStrokes: afterGrid.Strokes,
+                BeforeFortune: beforeGrid.Fortune,
+                AfterFortune: afterGrid.Fortune,
                 StrokesChanged: strokesChanged,
                 FortuneChanged: fortuneChanged,
                 FortuneDirection: direction));
