@@ -60,7 +60,7 @@ public static class KyokusuAdvisor
         // 人格が大凶のときは励ましを足す（断定せず、暮らし方の目安として）。
         var isDaikyo = fortune == Fortune.大凶;
         // Kinds outside the five listed fall through to the generic default text.
-        var base_ = kind switch
+        return kind switch
         {
             GridKind.Person => "人格（主運）に注意したい数があります。日常で多く使う通称・芸名・屋号・ペンネームを吉数になる字数・画数で整えると、実生活で名のる名前の運を補えるとされます。命名サポートで吉数になる呼び名の候補を試してみてください"
                 + (isDaikyo ? "（大凶寄りのため、まずは無理を抱え込まず人に頼る習慣を持つことが支えになります）" : ""),
@@ -70,8 +70,6 @@ public static class KyokusuAdvisor
             GridKind.Heaven => "天格（祖運・姓由来）に注意したい数がありますが、天格は単独で吉凶を強く左右しにくい格です。人格・総格と合わせた全体の傾向として穏やかに読んでください",
             _ => "注意したい数があります。流派により評価が分かれる項目もあるため、傾向の目安としてお読みください",
         };
-
-        return base_;
     }
 
     /// <summary>
