@@ -46,7 +46,7 @@ public static class StrokeBreakdownService
                 return NoSplit(glyph, ch.Strokes, $"旧字体 {ch.Strokes}画");
         }
 
-        // Bundled / Radical / Unihan: Unihan strokes.json から部首分解を引く
+        // Bundled / Radical / Unihan: unihan_strokes.tsv から部首分解を引く
         var uni = UnihanStrokeData.Lookup(glyph);
         // A split needs both the radical number and the residual. If either is missing, or the
         // radical table has no entry for that number, the plain labels below are used.

@@ -21,7 +21,7 @@ namespace SeimeiHandanPro.Core.Services;
 ///   2. かな系（KanaStrokeMaster）
 ///   3. GlyphStyleMode.Kyujitai のときのみ KyujitaiAliasMaster（旧字体）に問い合わせ
 ///   4. KanjiStrokeMaster（RadicalStroke が Kangxi のときは部首独立画数を優先）
-///   5. UnihanStrokeData（strokes.json・参考値）
+///   5. UnihanStrokeData（unihan_strokes.tsv・参考値）
 ///   6. Unknown（未登録 — 手動指定が必要）
 /// </summary>
 public static class StrokeResolver
@@ -128,7 +128,7 @@ public static class StrokeResolver
                 IsSurname: isSurname);
         }
 
-        // 5. Unihan strokes.json（画数マスターに未収録の字の参考値）
+        // 5. Unihan unihan_strokes.tsv（画数マスターに未収録の字の参考値）
         var unihan = UnihanStrokeData.Lookup(inputGlyph);
         // Unihan is consulted only when the kanji table has no entry. It applies the same Kangxi
         // preference to its own values, and both branches report Source Unihan, so Source alone
