@@ -584,12 +584,12 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
     /// <summary>
     /// 流派によって吉凶の評価が分かれるため、中立寄り（半吉）に置いている画数の一覧。
     /// </summary>
-    private static readonly HashSet<int> BunderNumbers = new() { 26, 27, 40, 51, 53, 55, 78 };
+    private static readonly HashSet<int> SplitDirectionNumbers = new() { 26, 27, 40, 51, 53, 55, 78 };
 
     /// <summary>
     /// Writes up to three lines for one grid, and each is independent, so a grid with no Meaning
     /// can still get the other two. The neutral-number note is checked against LookupNumber in
-    /// BunderNumbers, so a LookupNumber of 27 adds it.
+    /// SplitDirectionNumbers, so a LookupNumber of 27 adds it.
     /// </summary>
     private static void AppendSuuriLine(StringBuilder sb, GridValue grid, string gridLabel)
     {
@@ -597,7 +597,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
         {
             sb.AppendLine($"81数理でこの{grid.LookupNumber}という数（{gridLabel}）{ReadingMaster.SuuriIntro(grid.Fortune)}「{grid.Meaning}」という傾向です。");
         }
-        if (BunderNumbers.Contains(grid.LookupNumber))
+        if (SplitDirectionNumbers.Contains(grid.LookupNumber))
         {
             sb.AppendLine("なおこの画数は流派によって吉凶の評価が分かれるため、本ソフトでは中立寄り（半吉）に置いています。他流派では吉・凶のいずれかに寄せて読むこともあります。");
         }

@@ -23,7 +23,7 @@ public static class ReadingMaster
     /*
      * すうり文免責
      */
-    public const string SuuriBunderNote = "なおこの画数は流派によって吉凶の評価が分かれるため、本ソフトでは中立寄り（半吉）に置いています。他流派では吉・凶のいずれかに寄せて読むこともあります";
+    public const string SuuriSplitDirectionNote = "なおこの画数は流派によって吉凶の評価が分かれるため、本ソフトでは中立寄り（半吉）に置いています。他流派では吉・凶のいずれかに寄せて読むこともあります";
 
     /*
      * 未登録字の記録免責文（UnknownStrokeNote）
