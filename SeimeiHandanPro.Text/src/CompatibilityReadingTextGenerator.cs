@@ -98,12 +98,12 @@ public sealed class CompatibilityReadingTextGenerator : ICompatibilityReadingTex
             // The lookup key is the relation class of the two person-grid elements followed by
             // "-general". Passing the elements in the other order could give a different class,
             // depending on ClassifyRelation.
-            var bundle = Library.NameCompatLibrary.Find(
+            var compatEntry = Library.NameCompatLibrary.Find(
                 Library.NameCompatLibrary.ClassifyRelation(a.Grids.Person.Element, b.Grids.Person.Element) + "-general");
-            if (bundle is not null)
+            if (compatEntry is not null)
             {
-                sb.AppendLine($"【{bundle.Title}】");
-                sb.AppendLine(bundle.Body);
+                sb.AppendLine($"【{compatEntry.Title}】");
+                sb.AppendLine(compatEntry.Body);
                 // This blank line sits inside the branch, so a missing passage adds no extra
                 // spacing.
                 AppendBlank(sb);

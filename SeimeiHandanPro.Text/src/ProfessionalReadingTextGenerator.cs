@@ -214,11 +214,11 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
                 // The stage lookup takes the grid kind and its fortune together, so the same stage
                 // can yield different blocks for different fortunes. A null result skips that
                 // stage.
-                var lib = Library.LifeStageLibrary.Find(stage.Kind, g.Fortune);
-                if (lib is not null)
+                var stageEntry = Library.LifeStageLibrary.Find(stage.Kind, g.Fortune);
+                if (stageEntry is not null)
                 {
-                    sb.AppendLine($"【{lib.Title}】");
-                    sb.AppendLine(lib.Body);
+                    sb.AppendLine($"【{stageEntry.Title}】");
+                    sb.AppendLine(stageEntry.Body);
                     AppendBlank(sb);
                 }
             }
@@ -653,12 +653,12 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
         var half = sequence.Count / 2;
         if (half >= 1)
         {
-            var a = sequence.Take(half).ToList();
-            var b = sequence.Skip(sequence.Count - half).ToList();
+            var firstHalf = sequence.Take(half).ToList();
+            var lastHalf = sequence.Skip(sequence.Count - half).ToList();
             // Split needs the first half all one kind, the last half all one kind, and the two
             // kinds to differ. Yang, Yang, Yin, Yin qualifies, while Yang, Yin, Yang, Yang falls
             // to alternating.
-            if (a.Distinct().Count() == 1 && b.Distinct().Count() == 1 && a[0] != b[0])
+            if (firstHalf.Distinct().Count() == 1 && lastHalf.Distinct().Count() == 1 && firstHalf[0] != lastHalf[0])
                 return "split";
         }
         return "alternating";

@@ -30,8 +30,8 @@ public static class SansaiLibrary
         foreach (var e in elements)
         {
             var pattern = SeimeiCodes.Kanji(h) + SeimeiCodes.Kanji(p) + SeimeiCodes.Kanji(e);
-            var table = SansaiTable.Lookup(h, p, e);
-            var (fortune, keyword) = table is not null ? (table.Fortune, table.Keyword) : SansaiTable.Mechanical(h, p, e);
+            var tableEntry = SansaiTable.Lookup(h, p, e);
+            var (fortune, keyword) = tableEntry is not null ? (tableEntry.Fortune, tableEntry.Keyword) : SansaiTable.Mechanical(h, p, e);
             var body = $"三才{pattern}（天{h}・人{p}・地{e}）は、「{keyword}」とされる{fortune}の配置です。" +
                        $"天格→人格は{ReadingMaster.Relation(h, p)}、人格→地格は{ReadingMaster.Relation(p, e)}です。" +
                        $"本人を示す人格の{p}（{ReadingMaster.ElementWord(p)}）が、天の{h}（{ReadingMaster.ElementWord(h)}）と地の{e}（{ReadingMaster.ElementWord(e)}）のあいだで働きます。" +
