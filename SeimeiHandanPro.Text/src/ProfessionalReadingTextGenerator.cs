@@ -554,7 +554,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
         // Returns before writing anything, heading included, when premium readings are off or no
         // naming theme exists for the Person grid's LookupNumber.
         if (!Library.PremiumReadingLibrary.Enabled) return;
-        var naming = Library.NamingThemeLibrary.FindForLookupNumber(chart.Grids[Core.Domain.GridKind.Person].LookupNumber);
+        var naming = Library.NamingThemeLibrary.FindForLookupNumber(chart.Grids[GridKind.Person].LookupNumber);
         if (naming is null) return;
         sb.AppendLine($"【{naming.Title}】");
         sb.AppendLine(naming.Body);

@@ -17,7 +17,7 @@ public static class SnsContentBuilder
     {
         // The day of year plus the offset, taken modulo 81, with 0 mapped to 81, so results stay
         // within 1 to 81. Day 81 with offset 0 gives 81.
-        var number = ((date.DayOfYear + offset) % 81);
+        var number = (date.DayOfYear + offset) % 81;
         return number == 0 ? 81 : number;
     }
 

@@ -97,7 +97,7 @@ public static class OtoGogyouLibrary
                     $"{head}は、{s.Metaphor}です。{s.Row}の音が持つ伝統的な性質です。",
                     $"{head}は、{k.Place}にこの色が出やすいとされます。",
                 };
-                for (var j = 0; j < 8; j++)
+                for (var j = 0; j < Phrases.Length; j++)
                 {
                     var connector = Connectors[(index + j) % Connectors.Length];
                     // Connectors advance with index while phrases move back by index mod 8, and
