@@ -214,11 +214,11 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
                 // The stage lookup takes the grid kind and its fortune together, so the same stage
                 // can yield different blocks for different fortunes. A null result skips that
                 // stage.
-                var lib = Library.LifeStageLibrary.Find(stage.Kind, g.Fortune);
-                if (lib is not null)
+                var stageEntry = Library.LifeStageLibrary.Find(stage.Kind, g.Fortune);
+                if (stageEntry is not null)
                 {
-                    sb.AppendLine($"【{lib.Title}】");
-                    sb.AppendLine(lib.Body);
+                    sb.AppendLine($"【{stageEntry.Title}】");
+                    sb.AppendLine(stageEntry.Body);
                     AppendBlank(sb);
                 }
             }
@@ -554,7 +554,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
         // Returns before writing anything, heading included, when premium readings are off or no
         // naming theme exists for the Person grid's LookupNumber.
         if (!Library.PremiumReadingLibrary.Enabled) return;
-        var naming = Library.NamingThemeLibrary.FindForLookupNumber(chart.Grids[Core.Domain.GridKind.Person].LookupNumber);
+        var naming = Library.NamingThemeLibrary.FindForLookupNumber(chart.Grids[GridKind.Person].LookupNumber);
         if (naming is null) return;
         sb.AppendLine($"【{naming.Title}】");
         sb.AppendLine(naming.Body);
@@ -584,12 +584,12 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
     /// <summary>
     /// 流派によって吉凶の評価が分かれるため、中立寄り（半吉）に置いている画数の一覧。
     /// </summary>
-    private static readonly HashSet<int> BunderNumbers = new() { 26, 27, 40, 51, 53, 55, 78 };
+    private static readonly HashSet<int> SplitDirectionNumbers = new() { 26, 27, 40, 51, 53, 55, 78 };
 
     /// <summary>
     /// Writes up to three lines for one grid, and each is independent, so a grid with no Meaning
     /// can still get the other two. The neutral-number note is checked against LookupNumber in
-    /// BunderNumbers, so a LookupNumber of 27 adds it.
+    /// SplitDirectionNumbers, so a LookupNumber of 27 adds it.
     /// </summary>
     private static void AppendSuuriLine(StringBuilder sb, GridValue grid, string gridLabel)
     {
@@ -597,7 +597,7 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
         {
             sb.AppendLine($"81数理でこの{grid.LookupNumber}という数（{gridLabel}）{ReadingMaster.SuuriIntro(grid.Fortune)}「{grid.Meaning}」という傾向です。");
         }
-        if (BunderNumbers.Contains(grid.LookupNumber))
+        if (SplitDirectionNumbers.Contains(grid.LookupNumber))
         {
             sb.AppendLine("なおこの画数は流派によって吉凶の評価が分かれるため、本ソフトでは中立寄り（半吉）に置いています。他流派では吉・凶のいずれかに寄せて読むこともあります。");
         }
@@ -653,12 +653,12 @@ public sealed class ProfessionalReadingTextGenerator : IProfessionalReadingTextG
         var half = sequence.Count / 2;
         if (half >= 1)
         {
-            var a = sequence.Take(half).ToList();
-            var b = sequence.Skip(sequence.Count - half).ToList();
+            var firstHalf = sequence.Take(half).ToList();
+            var lastHalf = sequence.Skip(sequence.Count - half).ToList();
             // Split needs the first half all one kind, the last half all one kind, and the two
             // kinds to differ. Yang, Yang, Yin, Yin qualifies, while Yang, Yin, Yang, Yang falls
             // to alternating.
-            if (a.Distinct().Count() == 1 && b.Distinct().Count() == 1 && a[0] != b[0])
+            if (firstHalf.Distinct().Count() == 1 && lastHalf.Distinct().Count() == 1 && firstHalf[0] != lastHalf[0])
                 return "split";
         }
         return "alternating";
