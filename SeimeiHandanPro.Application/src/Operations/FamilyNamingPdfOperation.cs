@@ -4,7 +4,7 @@ using FortuneKit.Application.Operations;
 
 namespace SeimeiHandanPro.Application.Operations;
 
-/// <summary>M3-E 家族分散命名 PDF の入力 (生データ + 集計済み行)。</summary>
+/// <summary>家族分散命名 PDF の入力 (生データ + 集計済み行)。</summary>
 public sealed record FamilyNamingPdfRequest(
     string Surname,
     IReadOnlyList<FamilyNamingMember> Members,
@@ -14,7 +14,7 @@ public sealed record FamilyNamingPdfRequest(
     bool IsTrial = false,
     string? DesignThemeId = null);
 
-/// <summary>M3-E 家族分散命名 PDF の結果。</summary>
+/// <summary>家族分散命名 PDF の結果。</summary>
 public sealed record FamilyNamingPdfResult(
     string OutputPath,
     long BytesWritten,

@@ -4,7 +4,7 @@ using SeimeiHandanPro.Core.Services;
 
 namespace SeimeiHandanPro.Application.Operations;
 
-/// <summary>M3-F 改名候補 一括比較表 単体モードの結果。</summary>
+/// <summary>改名候補 一括比較表 単体モードの結果。</summary>
 public sealed record NamingBatchPdfResult(
     string OutputPath,
     long BytesWritten,

@@ -3,7 +3,7 @@ using SeimeiHandanPro.Core.Services;
 
 namespace SeimeiHandanPro.Application.Operations;
 
-/// <summary>M3-D 改名前後比較 PDF の入力。</summary>
+/// <summary>改名前後比較 PDF の入力。</summary>
 public sealed record RenameComparePdfRequest(
     NameDiffResult Diff,
     string OutputDirectory,
@@ -11,7 +11,7 @@ public sealed record RenameComparePdfRequest(
     bool IsTrial = false,
     string? DesignThemeId = null);
 
-/// <summary>M3-D 改名前後比較 PDF の結果。</summary>
+/// <summary>改名前後比較 PDF の結果。</summary>
 public sealed record RenameComparePdfResult(
     string OutputPath,
     long BytesWritten,
