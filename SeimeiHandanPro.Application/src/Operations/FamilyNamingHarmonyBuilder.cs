@@ -47,7 +47,7 @@ public static class FamilyNamingHarmonyBuilder
             // row.
             var givenLabel = string.Join("-", cand.GivenStrokes);
             var candidateChart = NamingCandidateAdapter.ToPlaceholderChart(
-                surnameProfile, calc, cand, $"候補{index}（名{givenLabel}画）", "seimei-master-2026-06-17");
+                surnameProfile, calc, cand, $"候補{index}（名{givenLabel}画）", SeimeiCalculationEngine.MasterVersion);
             var scoreCells = members.Select(m =>
             {
                 var result = engine.Analyze(candidateChart, m.Chart);
