@@ -23,7 +23,7 @@ public static class PrepSheetContentBuilder
         bool isAmbiguousMatch = false)
     {
         // A null customer covers both no match and an ambiguous match, so only isAmbiguousMatch
-        // decides whether MatchNote is filled. Every chart-derived field stays null or empty in
+        // decides whether UnmatchedReason is filled. Every chart-derived field stays null or empty in
         // this case.
         if (customer is null)
         {
@@ -53,7 +53,7 @@ public static class PrepSheetContentBuilder
             : Truncate(lastNote.Text, 220);
         // Follow-ups need a birth date. Detection starts the day before targetDate, is passed 6,
         // and only the first three results are kept. Without a birth date, the list is empty.
-        var days = chart.Input.BirthDate is { } birthDate
+        var followUps = chart.Input.BirthDate is { } birthDate
             ? SeimeiFollowUpDetector.Detect(customer.Value.customerName, chart.DisplayName, birthDate, targetDate.AddDays(-1), 6).Take(3).ToList()
             : new List<SeimeiFollowUpEvent>();
 
@@ -67,7 +67,7 @@ public static class PrepSheetContentBuilder
             CurrentStatusLine: statusLine,
             LastReadingSummary: previous,
             LastCockpitNoteSummary: practiceNote,
-            RecentEvents: days,
+            RecentEvents: followUps,
             UnmatchedReason: null);
     }
 
@@ -81,10 +81,10 @@ public static class PrepSheetContentBuilder
 
     private static string Truncate(string text, int maxLength)
     {
-        var t = text.Trim();
+        var trimmed = text.Trim();
         // Trimming happens first. A 230-character note becomes its first 220 characters plus an
         // ellipsis, 221 characters in all. A note of 220 or fewer characters after trimming is
         // returned whole.
-        return t.Length <= maxLength ? t : t[..maxLength] + "…";
+        return trimmed.Length <= maxLength ? trimmed : trimmed[..maxLength] + "…";
     }
 }
