@@ -17,7 +17,7 @@ public sealed record DiffReportPdfRequest(
     DateOnly ReferenceDate,
     bool HasSavedHistory,
     string OutputDirectory,
-    FortuneKit.Application.Operations.PractitionerProfile? Profile = null,
+    PractitionerProfile? Profile = null,
     bool IsTrial = false,
     string? DesignThemeId = null);
 

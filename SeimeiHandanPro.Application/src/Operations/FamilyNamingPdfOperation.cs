@@ -20,5 +20,5 @@ public sealed record FamilyNamingPdfResult(
     long BytesWritten,
     int MemberCount,
     int CandidateCount,
-    System.DateTimeOffset CreatedAt,
+    DateTimeOffset CreatedAt,
     string Message);

@@ -9,5 +9,5 @@ public sealed record NamingBatchPdfResult(
     string OutputPath,
     long BytesWritten,
     int CandidateCount,
-    System.DateTimeOffset CreatedAt,
+    DateTimeOffset CreatedAt,
     string Message);

@@ -15,5 +15,5 @@ public sealed record RenameComparePdfRequest(
 public sealed record RenameComparePdfResult(
     string OutputPath,
     long BytesWritten,
-    System.DateTimeOffset CreatedAt,
+    DateTimeOffset CreatedAt,
     string Message);

@@ -7,7 +7,7 @@ public sealed record RuleSetComparisonPdfRequest(
     string CustomerName,
     IReadOnlyList<RuleSetComparisonPdfEntry> Entries,
     string OutputDirectory,
-    FortuneKit.Application.Operations.PractitionerProfile? Profile = null,
+    PractitionerProfile? Profile = null,
     bool IsTrial = false,
     string? DesignThemeId = null);
 
