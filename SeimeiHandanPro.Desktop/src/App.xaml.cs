@@ -433,11 +433,11 @@ public partial class App : System.Windows.Application
         services.AddSingleton(_ => new LlamaServerHost(SeimeiHandanAppPlatform.LocalAi));
         services.AddSingleton<FortuneKit.Application.Operations.ILocalTextPolisher>(sp => new LlamaServerTextPolisher(
             sp.GetRequiredService<LlamaServerHost>(),
-            "あなたは姓名判断の鑑定文を整える日本語の編集者です。渡された鑑定文を、意味・事実・占いの判断を一切変えずに、より自然で読みやすい敬体の日本語へ整えてください。天格・人格・地格・外格・総格・三才・陰陽・画数・霊数・81数理・大吉・吉・半吉・凶・大凶・五行（木火土金水）などの占い専門用語は意味を解釈し直さず、そのままの表記で残すこと。新しい主張・断定・運勢の予言・誇張は決して追加しないこと。同じ内容を繰り返さないこと。セクション見出し【...】と文章の構成はそのまま保つこと。出力は整えた鑑定文の本文のみとし、説明や前置き・箇条書き化は行わないこと。",
-            fallback: new OfflineTextPolisher("本鑑定は姓名判断（熊崎式・五格法）上の傾向整理としてお読みください。")));
+            SeimeiHandanAppPlatform.PolisherSystemPrompt,
+            fallback: new OfflineTextPolisher(SeimeiHandanAppPlatform.OfflinePolisherTrailer)));
         services.AddSingleton<FortuneKit.Application.Operations.ILocalAiChat>(sp => new LocalAiChatService(
             sp.GetRequiredService<LlamaServerHost>(),
-            unavailableMessage: "このPCでは軽量AIが利用できないため、AIによる回答はできません。操作方法は「お読みください」ガイド、占いの用語は「マスタ」→「用語辞典」をご覧ください。"));
+            unavailableMessage: SeimeiHandanAppPlatform.ChatUnavailableGuidance));
         services.AddTransient<AskAiAssistantUseCase>();
         services.AddSingleton<ISocialPostGenerator>(sp => new LlamaServerSocialPostGenerator(
             sp.GetRequiredService<LlamaServerHost>(),
