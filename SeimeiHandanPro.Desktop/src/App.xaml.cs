@@ -981,7 +981,7 @@ public partial class App : System.Windows.Application
         var fullDirectory = System.IO.Path.GetFullPath(outputDirectory);
         Directory.CreateDirectory(fullDirectory);
 
-        int cap = int.TryParse(countText, out var c0) ? Math.Clamp(c0, 2, 8) : 6;
+        int cap = int.TryParse(countText, out var parsedCount) ? Math.Clamp(parsedCount, 2, 8) : 6;
 
         var initStore = provider.GetRequiredService<InitializeCustomerStoreUseCase>();
         initStore.ExecuteAsync().GetAwaiter().GetResult();
@@ -1273,7 +1273,7 @@ public partial class App : System.Windows.Application
         Directory.CreateDirectory(fullDirectory);
 
         const int minCount = 2;
-        int cap = int.TryParse(countText, out var c0) ? Math.Clamp(c0, minCount, 6) : 6;
+        int cap = int.TryParse(countText, out var parsedCount) ? Math.Clamp(parsedCount, minCount, 6) : 6;
 
         var initStore = provider.GetRequiredService<InitializeCustomerStoreUseCase>();
         initStore.ExecuteAsync().GetAwaiter().GetResult();
@@ -1321,7 +1321,7 @@ public partial class App : System.Windows.Application
         var profileStore = provider.GetRequiredService<IPractitionerProfileStore>();
         var profile = profileStore.Load();
 
-        var result2 = exporter.Export(new FamilyCompatibilityPdfRequest(
+        var pdfResult = exporter.Export(new FamilyCompatibilityPdfRequest(
             FamilyName: "ご家族",
             Members: members,
             Pairs: pairs,
@@ -1330,12 +1330,12 @@ public partial class App : System.Windows.Application
 
         File.WriteAllText(
             System.IO.Path.Combine(fullDirectory, "family-compatibility-pdf-result.json"),
-            JsonSerializer.Serialize(result2, new JsonSerializerOptions { WriteIndented = true }),
+            JsonSerializer.Serialize(pdfResult, new JsonSerializerOptions { WriteIndented = true }),
             System.Text.Encoding.UTF8);
 
-        if (string.IsNullOrEmpty(result2.OutputPath))
+        if (string.IsNullOrEmpty(pdfResult.OutputPath))
         {
-            Console.Error.WriteLine(result2.Message);
+            Console.Error.WriteLine(pdfResult.Message);
             return false;
         }
 
@@ -1350,7 +1350,7 @@ public partial class App : System.Windows.Application
             return false;
         }
 
-        int targetChars = int.TryParse(charsText, out var c0) ? Math.Clamp(c0, 200, 6000) : 1600;
+        int targetChars = int.TryParse(charsText, out var parsedChars) ? Math.Clamp(parsedChars, 200, 6000) : 1600;
         var fullDirectory = System.IO.Path.GetFullPath(outputDirectory);
         Directory.CreateDirectory(fullDirectory);
 
@@ -1403,7 +1403,7 @@ public partial class App : System.Windows.Application
             OutputDirectory: fullDirectory,
             Profile: profile));
 
-        var inLength = result.CharCount >= result.LowerBound && result.CharCount <= result.UpperBound;
+        var withinBounds = result.CharCount >= result.LowerBound && result.CharCount <= result.UpperBound;
 
         var draftResult = new
         {
@@ -1413,7 +1413,7 @@ public partial class App : System.Windows.Application
             CharCount = result.CharCount,
             LowerBound = result.LowerBound,
             UpperBound = result.UpperBound,
-            WithinBounds = inLength,
+            WithinBounds = withinBounds,
             UsedHeadingCount = result.UsedHeadings.Count,
             UsedHeadings = result.UsedHeadings,
             DraftText = result.Text,
@@ -1652,7 +1652,7 @@ public partial class App : System.Windows.Application
             var unique = matched.Count == 1 ? matched[0] : null;
             var isAmbiguous = matched.Count > 1;
 
-            (string CustomerId, SeimeiHandanPro.Core.Domain.SeimeiChart Chart)? tuple = null;
+            (string CustomerId, SeimeiHandanPro.Core.Domain.SeimeiChart Chart)? customerChart = null;
             FortuneKit.Application.Customers.ReadingSessionDto? latest = null;
             SeimeiHandanPro.Application.Operations.CockpitNoteEntry? note = null;
 
@@ -1665,13 +1665,13 @@ public partial class App : System.Windows.Application
                     BirthDate: unique.BirthDate == default ? null : unique.BirthDate,
                     Gender: unique.Gender);
                 var chart = engine.Calculate(profile, ruleDescriptor.Profile);
-                tuple = (unique.CustomerId, chart);
+                customerChart = (unique.CustomerId, chart);
 
                 latest = listSessions.ExecuteAsync(unique.CustomerId, 1).GetAwaiter().GetResult().FirstOrDefault();
                 note = noteStore.Load(unique.CustomerId).OrderByDescending(n => n.SavedAt).FirstOrDefault();
             }
 
-            return PrepSheetContentBuilder.Build(a, tuple, targetDate, latest, note, isAmbiguous);
+            return PrepSheetContentBuilder.Build(a, customerChart, targetDate, latest, note, isAmbiguous);
         }).ToList();
 
         var exporter = provider.GetRequiredService<IPrepSheetPdfExporter>();
@@ -1985,7 +1985,7 @@ public partial class App : System.Windows.Application
             {
                 var (s, g) = ShellViewModel.SplitName(c.DisplayName);
                 var (sr, gr) = ShellViewModel.SplitName(c.Kana);
-                return (c.CustomerId, c.DisplayName, s, g, sr, gr, c.BirthDate, (c.Gender));
+                return (c.CustomerId, c.DisplayName, s, g, sr, gr, c.BirthDate, c.Gender);
             }),
             idSet);
 
@@ -2459,8 +2459,8 @@ public partial class App : System.Windows.Application
 
             // 期間外の日付ではチャートが更新されず、案内メッセージが出ること
             shell.IntakeBirthDateText = FortuneKit.Licensing.TrialInputPolicy.WindowEnd.AddDays(1).ToString("yyyy/MM/dd");
-            var overrode = ReferenceEquals(shell.LastChart, chartBefore);
-            var message = shell.StatusMessage == FortuneKit.Licensing.TrialInputPolicy.OutOfRangeMessage;
+            var rejectsOutOfRange = ReferenceEquals(shell.LastChart, chartBefore);
+            var rejectMessageShown = shell.StatusMessage == FortuneKit.Licensing.TrialInputPolicy.OutOfRangeMessage;
 
             // 期間の開始日は受け付けられること
             shell.StatusMessage = null;
@@ -2473,8 +2473,8 @@ public partial class App : System.Windows.Application
                 NavCount: navCount,
                 NavScreens: navScreens,
                 RuleSetCount: ruleSetCount,
-                RejectsOutOfRange: overrode,
-                RejectMessageShown: message,
+                RejectsOutOfRange: rejectsOutOfRange,
+                RejectMessageShown: rejectMessageShown,
                 AcceptsInRange: boundaryAccepted);
         }
         finally
