@@ -17,13 +17,13 @@ namespace SeimeiHandanPro.Desktop.Rendering;
 
 /// <summary>
 /// SNS投稿素材（今日の漢字1枚 / 今日の数理案内1枚 / 名前の三才ワンポイント1枚）を、
-/// WPFのRenderTargetBitmapのみで生成してPNGで保存する（仕様書 §19.2）。
+/// WPFのRenderTargetBitmapのみで生成してPNGで保存する。
 /// 外部の画像処理依存は使わない。生成は決定的（同じ条件＝同じ入力なら同じ出力）であり、
 /// 日付を基準にする。命式の再計算はここでは行わない（テキスト層の純粋計算を呼ぶだけ）。
 /// </summary>
 public sealed class SnsCardImageExporter : ISnsCardImageExporter
 {
-    // §19.2の寸法。正方形は1080x1080、縦型は1080x1920。要素の配置は専用の画像テンプレートが行う。
+    // 画像の寸法は、正方形が1080x1080、縦型が1080x1920。要素の配置は専用の画像テンプレートが行う。
     private const bool IsPremiumBuild = true;
 
     public SnsCardExportResult Export(SnsCardExportRequest request)
