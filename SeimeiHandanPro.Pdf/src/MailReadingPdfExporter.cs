@@ -14,7 +14,7 @@ using SeimeiHandanPro.Application.Operations;
 namespace SeimeiHandanPro.Pdf;
 
 /// <summary>
-/// SOR-SHPPDF-114〜115: メール鑑定の返信文を、顧客名と作成日時入りのファイル名で PDF に書き出す。
+/// メール鑑定の返信文を、顧客名と作成日時入りのファイル名で PDF に書き出す。
 /// </summary>
 public sealed class MailReadingPdfExporter : IMailReadingPdfExporter
 {
