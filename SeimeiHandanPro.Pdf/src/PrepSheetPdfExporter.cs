@@ -125,7 +125,7 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
         IDocumentContainer container,
         PdfReportContext ctx,
         DateOnly targetDate,
-        PrepSheetAppointmentInput a)
+        PrepSheetAppointmentInput appointment)
     {
         var p = ctx.Palette;
         container.Page(page =>
@@ -135,7 +135,7 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
             {
                 // The date comes from targetDate, but the time comes from ScheduledAt converted to
                 // the machine's local time zone.
-                PdfReportComponents.AddHeading(column, ctx, "鑑定準備シート", $"{targetDate:yyyy年M月d日}　{a.ScheduledAt.LocalDateTime:HH:mm}〜");
+                PdfReportComponents.AddHeading(column, ctx, "鑑定準備シート", $"{targetDate:yyyy年M月d日}　{appointment.ScheduledAt.LocalDateTime:HH:mm}〜");
 
                 column.Item().PaddingTop(10).Table(table =>
                 {
@@ -146,20 +146,20 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
                         c.ConstantColumn(110);
                         c.RelativeColumn();
                     });
-                    PdfReportComponents.AddKeyValueRow(table, ctx, "お名前", a.CustomerName + " 様");
-                    PdfReportComponents.AddKeyValueRow(table, ctx, "テーマ", a.Theme);
-                    PdfReportComponents.AddKeyValueRow(table, ctx, "予約状況", a.Status);
+                    PdfReportComponents.AddKeyValueRow(table, ctx, "お名前", appointment.CustomerName + " 様");
+                    PdfReportComponents.AddKeyValueRow(table, ctx, "テーマ", appointment.Theme);
+                    PdfReportComponents.AddKeyValueRow(table, ctx, "予約状況", appointment.Status);
                     // The memo row is left out entirely when the memo is null, empty or
                     // whitespace.
-                    if (!string.IsNullOrWhiteSpace(a.Memo))
-                        PdfReportComponents.AddKeyValueRow(table, ctx, "予約メモ", a.Memo);
+                    if (!string.IsNullOrWhiteSpace(appointment.Memo))
+                        PdfReportComponents.AddKeyValueRow(table, ctx, "予約メモ", appointment.Memo);
                 });
 
-                if (a.Chart is null)
+                if (appointment.Chart is null)
                 {
                     // 未登録の方は命式・鑑定の有無を確認できないため、その案内に置き換える。
                     column.Item().PaddingTop(16).Background(p.Washi).Border(1).BorderColor(p.Line).Padding(12)
-                        .Text(a.UnmatchedReason ?? "この方は顧客管理に未登録のため、命式・鑑定履歴は表示できません。当日は鑑定入力画面から鑑定を実行してください。")
+                        .Text(appointment.UnmatchedReason ?? "この方は顧客管理に未登録のため、命式・鑑定履歴は表示できません。当日は鑑定入力画面から鑑定を実行してください。")
                         .FontSize(9.8f).LineHeight(1.6f);
                     // This return leaves only the Column lambda, so the footer below is still
                     // added to the page.
@@ -170,28 +170,28 @@ public sealed class PrepSheetPdfExporter : IPrepSheetPdfExporter
                 // A null status line still draws the box, left empty, rather than dropping the
                 // section.
                 column.Item().PaddingTop(6).Background(p.Washi).Border(0.8f).BorderColor(p.Line).Padding(8)
-                    .Text(a.CurrentStatusLine ?? "").FontSize(9.8f);
+                    .Text(appointment.CurrentStatusLine ?? "").FontSize(9.8f);
 
                 // The section heading appears only if at least one summary exists, and each of the
                 // two lines is then shown on its own test.
-                if (a.LastReadingSummary is not null || a.LastCockpitNoteSummary is not null)
+                if (appointment.LastReadingSummary is not null || appointment.LastCockpitNoteSummary is not null)
                 {
                     column.Item().PaddingTop(14).Text("前回の記録").FontSize(11).SemiBold().FontColor(p.Navy);
-                    if (a.LastReadingSummary is not null)
-                        column.Item().PaddingTop(4).Text("前回鑑定：" + a.LastReadingSummary).FontSize(9.4f);
-                    if (a.LastCockpitNoteSummary is not null)
-                        column.Item().PaddingTop(4).Text("前回メモ：" + a.LastCockpitNoteSummary).FontSize(9.4f).LineHeight(1.5f);
+                    if (appointment.LastReadingSummary is not null)
+                        column.Item().PaddingTop(4).Text("前回鑑定：" + appointment.LastReadingSummary).FontSize(9.4f);
+                    if (appointment.LastCockpitNoteSummary is not null)
+                        column.Item().PaddingTop(4).Text("前回メモ：" + appointment.LastCockpitNoteSummary).FontSize(9.4f).LineHeight(1.5f);
                 }
 
                 column.Item().PaddingTop(14).Text("直近の転機").FontSize(11).SemiBold().FontColor(p.Navy);
                 // An empty event list gets a muted notice, so the heading never stands alone.
-                if (a.RecentEvents.Count == 0)
+                if (appointment.RecentEvents.Count == 0)
                 {
                     column.Item().PaddingTop(4).Text("この方の直近の転機（誕生日）は見つかりませんでした。").FontSize(9.4f).FontColor(p.SubInk);
                 }
                 else
                 {
-                    foreach (var ev in a.RecentEvents)
+                    foreach (var ev in appointment.RecentEvents)
                         column.Item().PaddingTop(4).Text($"・{ev.Date:yyyy年M月d日}　{ev.Title}").FontSize(9.4f);
                 }
             });
