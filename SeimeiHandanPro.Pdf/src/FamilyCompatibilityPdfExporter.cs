@@ -32,7 +32,7 @@ public sealed class FamilyCompatibilityPdfExporter : IFamilyCompatibilityPdfExpo
     {
         // A grid and pair notes need at least two members. Fewer members, including zero, fails
         // before any directory or file is touched.
-        if (request.Members.Count < 2) throw new ArgumentException($"Members requires at least {2}.", nameof(request));
+        if (request.Members.Count < 2) throw new ArgumentException("Members requires at least 2.", nameof(request));
         if (string.IsNullOrWhiteSpace(request.OutputDirectory)) throw new ArgumentException("Output directory is required.", nameof(request));
         // Does nothing if the directory already exists, and creates any missing parent folders.
         Directory.CreateDirectory(request.OutputDirectory);

@@ -172,7 +172,7 @@ public sealed class NamingDeepDivePdfExporter : INamingDeepDivePdfExporter
                         c.RelativeColumn();
                     });
 
-                    PdfReportComponents.AddKeyValueRow(table, ctx, "姓", surname!);
+                    PdfReportComponents.AddKeyValueRow(table, ctx, "姓", surname);
                     PdfReportComponents.AddKeyValueRow(table, ctx, "名の文字数", $"{givenCharCount}字");
                     PdfReportComponents.AddKeyValueRow(table, ctx, "深掘り対象", $"上位{shownCount}件（全{totalCount}件中・スコア順）");
                     PdfReportComponents.AddKeyValueRow(table, ctx, "収録内容", "五格の81数理5観点（総合・性格・家庭・適職・注意）・三才・陰陽");

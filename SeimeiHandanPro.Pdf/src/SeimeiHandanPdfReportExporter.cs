@@ -331,7 +331,7 @@ public sealed class SeimeiHandanPdfReportExporter : IReadingReportExporter, IRea
         // The keys here are the identifiers stored in the layout settings. Renaming one makes
         // stored entries for it unknown, and the chapter is then appended after the configured
         // ones. The lambdas capture request and ctx and run only when a chapter is rendered.
-        var descriptors = new List<ChapterDescriptor>
+        return new List<ChapterDescriptor>
         {
             new("basic-info", c => AddBasicInfoPage(c, request, ctx)),
             new("grid-table", c => PdfReportComponents.AddGroupTablePage(c, ctx, "五格の数理", "天格・人格・地格・外格・総格と81数理の吉凶", lines, GridGroups)),
@@ -344,7 +344,6 @@ public sealed class SeimeiHandanPdfReportExporter : IReadingReportExporter, IRea
             new("domain-reading", c => GokakuGuideSections.AddDomainReadingPages(c, ctx, lines)),
             new("narrative", c => PdfReportComponents.AddReadingNarrativePages(c, ctx, request.ReadingText, "鑑定本文", "五格・三才・陰陽が物語る、性質・運勢・対人のすべて")),
         };
-        return descriptors;
     }
 
     // ---- 要約版：要点のみ ----
