@@ -51,7 +51,7 @@ public sealed class FamilyCompatibilityPdfExporter : IFamilyCompatibilityPdfExpo
 
         // The order of these four calls is the page order in the finished PDF: cover, grid, pair
         // pages, then closing.
-        var doc = QuestPDF.Fluent.Document.Create(container =>
+        var doc = Document.Create(container =>
         {
             AddCoverPage(container, ctx, request.FamilyName, request.Members);
             AddMatrixPage(container, ctx, request.Members, request.Pairs);

@@ -65,7 +65,7 @@ public sealed class MailReadingPdfExporter : IMailReadingPdfExporter
 
         var palette = ctx.Palette;
 
-        var document = QuestPDF.Fluent.Document.Create(container =>
+        var document = Document.Create(container =>
         {
             container.Page(page =>
             {

@@ -265,7 +265,7 @@ public sealed class SeimeiHandanPdfReportExporter : IReadingReportExporter, IRea
     /// Key is matched against ReportChapterSetting.Key. Render adds the chapter's pages only when
     /// it is invoked inside Document.Create.
     /// </summary>
-    private sealed record ChapterDescriptor(string Key, System.Action<IDocumentContainer> Render);
+    private sealed record ChapterDescriptor(string Key, Action<IDocumentContainer> Render);
 
     /// <summary>
     /// Same validation and context setup as ExportAsync, except that no output directory is needed
