@@ -16,7 +16,7 @@ public static class PrepSheetContentBuilder
     /// </summary>
     public static PrepSheetAppointmentInput Build(
         FortuneKit.Application.Practice.AppointmentDto appointment,
-        (string customerName, SeimeiChart chart)? customer,
+        (string customerId, SeimeiChart chart)? customer,
         DateOnly targetDate,
         FortuneKit.Application.Customers.ReadingSessionDto? lastSession,
         CockpitNoteEntry? lastNote,
@@ -54,7 +54,7 @@ public static class PrepSheetContentBuilder
         // Follow-ups need a birth date. Detection starts the day before targetDate, is passed 6,
         // and only the first three results are kept. Without a birth date, the list is empty.
         var followUps = chart.Input.BirthDate is { } birthDate
-            ? SeimeiFollowUpDetector.Detect(customer.Value.customerName, chart.DisplayName, birthDate, targetDate.AddDays(-1), 6).Take(3).ToList()
+            ? SeimeiFollowUpDetector.Detect(customer.Value.customerId, chart.DisplayName, birthDate, targetDate.AddDays(-1), 6).Take(3).ToList()
             : new List<SeimeiFollowUpEvent>();
 
         return new PrepSheetAppointmentInput(
