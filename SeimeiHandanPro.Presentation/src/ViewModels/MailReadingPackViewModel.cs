@@ -22,9 +22,9 @@ using SeimeiHandanPro.Presentation.Navigation;
 namespace SeimeiHandanPro.Presentation.ViewModels;
 
 /// <summary>
-/// メール鑑定パック（差別化 P3・プロ専用）。鑑定結果テキストを「お送りする鑑定メール」ドラフトへ変換し、
+/// メール鑑定パック（プロ専用）。鑑定結果テキストを「お送りする鑑定メール」ドラフトへ変換し、
 ///  定型文テンプレート（レイアウト/定型文変更指示への受け皿）を差し込んで PDF に出力する。
-///  表示・入力専用＝占術計算を持たない（AGENTS.md 分離規約）。
+///  表示・入力専用＝占術計算を持たない。
 /// </summary>
 public sealed partial class MailReadingPackViewModel : ObservableObject
 {
@@ -78,7 +78,7 @@ public sealed partial class MailReadingPackViewModel : ObservableObject
 
     public bool HasChart => _chart is not null;
 
-    /// <summary>対象者が切り替わったらチャートを同期する（StudioViewModel の SyncReadingPanel から呼ばれる）。</summary>
+    /// <summary>対象者が切り替わったらチャートを同期する（ShellViewModel の RefreshCockpit から呼ばれる）。</summary>
     public void SetChart(SeimeiChart? chart, string ruleSetId, string customerId)
     {
         // プレミアム版以外にはチャートを渡さない
