@@ -13,7 +13,7 @@ public sealed record LifeStageRow(
     string Fortune,
     string Story);
 
-/// <summary>劇数アラート 1 件ぶんの UI 行モデル。</summary>
+/// <summary>凶数アラート 1 件ぶんの UI 行モデル。</summary>
 public sealed record KyokusuAlertRow(
     string KindName,
     string StageName,

@@ -107,7 +107,7 @@ public sealed class ChartPresenter
         // 運勢の流れ
         LifeStageRows = BuildLifeStageRows(chart);
 
-        // 局数・判断メモ
+        // 凶数・判断メモ
         KyokusuAlerts = BuildKyokusuAlerts(chart);
         // Derived from the alert list built just above, so the flag and the rows always agree.
         HasKyokusu = KyokusuAlerts.Count > 0;
@@ -192,7 +192,7 @@ public sealed class ChartPresenter
             Fortune.大凶 => "課題が出やすいとされるが、丁寧に手をかける目印として読む時期",
             _ => "傾向の目安として読む時期",
         };
-        // The stage role and the tone are joined into one sentence, e.g. role R with Fortune.Best
+        // The stage role and the tone are joined into one sentence, e.g. role R with Fortune.吉
         // gives "R。落ち着いた良い運気で、努力が実を結びやすい時期です。".
         return $"{stage.Role}。{tone}です。";
     }
