@@ -81,7 +81,7 @@ public static class ChartSvgBuilder
         };
         var sb = new StringBuilder();
         sb.Append($"<svg xmlns='http://www.w3.org/2000/svg' viewBox='0 0 {F(480)} {F(220)}' font-family='serif'>");
-        sb.Append("<text x='24' y='28' font-size='15' font-weight='bold' fill='#3F6FA0'>三才 (SANSAI)</text>");
+        sb.Append($"<text x='24' y='28' font-size='15' font-weight='bold' fill='{Accent}'>三才 (SANSAI)</text>");
         // Node centers are 150 apart with radius 38; each arrow runs from x+42 to the next x-42
         // (for example 132 to 198), leaving a 4 gap outside each circle.
         double[] xs = { 90, 240, 390 };
@@ -100,7 +100,7 @@ public static class ChartSvgBuilder
         }
         // The marker can be defined after the lines that use it because SVG resolves url(#ar) by
         // id across the whole document.
-        sb.Append("<defs><marker id='ar' markerWidth='8' markerHeight='8' refX='6' refY='3' orient='auto'><path d='M0,0 L6,3 L0,6 Z' fill='#1A1410'/></marker></defs>");
+        sb.Append($"<defs><marker id='ar' markerWidth='8' markerHeight='8' refX='6' refY='3' orient='auto'><path d='M0,0 L6,3 L0,6 Z' fill='{Ink}'/></marker></defs>");
         // Fortune is converted with ToString, so the color is Good or Bad only when that text is
         // exactly one of the words FortuneColor checks.
         var col = FortuneColor(s.Fortune.ToString());
@@ -155,8 +155,8 @@ public static class ChartSvgBuilder
         }
         var sb = new StringBuilder();
         sb.Append($"<svg xmlns='http://www.w3.org/2000/svg' viewBox='0 0 {F(620)} {F(640)}' font-family='serif'>");
-        sb.Append($"<text x='20' y='28' font-size='15' font-weight='bold' fill='#3F6FA0'>五格相関図 (GOKAKU SOUKAN)</text>");
-        sb.Append("<defs><marker id='arG' markerWidth='9' markerHeight='9' refX='7' refY='3.5' orient='auto'><path d='M0,0 L7,3.5 L0,7 Z' fill='#1A1410'/></marker></defs>");
+        sb.Append($"<text x='20' y='28' font-size='15' font-weight='bold' fill='{Accent}'>五格相関図 (GOKAKU SOUKAN)</text>");
+        sb.Append($"<defs><marker id='arG' markerWidth='9' markerHeight='9' refX='7' refY='3.5' orient='auto'><path d='M0,0 L7,3.5 L0,7 Z' fill='{Ink}'/></marker></defs>");
         // 関係線（相生=緑 / 相剋=赤 / その他=accent）
         foreach (var edge in GokakuCorrelationAdvisor.SansaiEdges(chart))
         {
@@ -219,11 +219,11 @@ public static class ChartSvgBuilder
         var height = 56d + Math.Max(1, rows.Count) * 34d + 20d;
         var sb = new StringBuilder();
         sb.Append($"<svg xmlns='http://www.w3.org/2000/svg' viewBox='0 0 {F(560)} {F(height)}' font-family='serif'>");
-        sb.Append($"<text x='16' y='28' font-size='15' font-weight='bold' fill='#3F6FA0'>命名候補 (NAMING)</text>");
+        sb.Append($"<text x='16' y='28' font-size='15' font-weight='bold' fill='{Accent}'>命名候補 (NAMING)</text>");
         if (rows.Count == 0)
         {
             // The empty case closes the svg itself and returns early.
-            sb.Append("<text x='16' y='56' font-size='12' fill='#1A1410'>候補なし</text></svg>");
+            sb.Append($"<text x='16' y='56' font-size='12' fill='{Ink}'>候補なし</text></svg>");
             return sb.ToString();
         }
         for (var i = 0; i < rows.Count; i++)
