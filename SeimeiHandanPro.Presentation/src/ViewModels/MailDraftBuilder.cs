@@ -105,7 +105,7 @@ public static class MailDraftBuilder
         var category = ResolveCategory(categoryId);
         // Sections with blank bodies are removed here, so their headings never reach the draft,
         // and every index below refers to this filtered list.
-        List<(string Heading, string Body)> sections = ReadingTextSections.Split(readingText).Where(s => !string.IsNullOrWhiteSpace(s.Item2)).ToList();
+        List<(string Heading, string Body)> sections = ReadingTextSections.Split(readingText).Where(s => !string.IsNullOrWhiteSpace(s.Body)).ToList();
 
         // With targetChars 1000 the window is 850 to 1150.
         var lowerBound = (int)Math.Floor(targetChars * 0.85);
