@@ -181,12 +181,12 @@ public sealed partial class LibraryViewerViewModel : ObservableObject
 
         var jinkaku = chart.Grids[GridKind.Person];
         var soukaku = chart.Grids[GridKind.Total];
-        var chigai = chart.Grids[GridKind.Earth];
+        var chikaku = chart.Grids[GridKind.Earth];
         var gaikaku = chart.Grids[GridKind.Outer];
 
         Add(JinkakuNumberLibrary.Find(jinkaku.LookupNumber.ToString()));
         Add(SoukakuNumberLibrary.Find(soukaku.LookupNumber.ToString()));
-        Add(ChigaiKakuLibrary.FindEarth(chigai.LookupNumber));
+        Add(ChigaiKakuLibrary.FindEarth(chikaku.LookupNumber));
         Add(ChigaiKakuLibrary.FindOuter(gaikaku.LookupNumber));
         Add(SansaiLibrary.Find(chart.Sansai.Pattern));
 

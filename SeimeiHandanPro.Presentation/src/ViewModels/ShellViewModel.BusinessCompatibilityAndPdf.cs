@@ -69,10 +69,10 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             {
                 // Each character's breakdown formula is shown beside its stroke count. When the
                 // resolved glyph is empty, the glyph as typed is displayed instead.
-                var bd = Core.Services.StrokeBreakdownService.For(c);
+                var breakdown = Core.Services.StrokeBreakdownService.For(c);
                 BusinessCharRows.Add(new BusinessCharRow(
                     string.IsNullOrEmpty(c.Glyph) ? c.InputGlyph : c.Glyph,
-                    c.Strokes, ChartPresenter.SourceLabel(c.Source), bd.Formula));
+                    c.Strokes, ChartPresenter.SourceLabel(c.Source), breakdown.Formula));
             }
 
             // The headline centres on the total stroke count and its 81-number lookup; the element
@@ -171,7 +171,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         {
             // The business report passes no SVG renderings; the trial flag and the design theme
             // follow.
-            var req = new ReportExportRequest(
+            var request = new ReportExportRequest(
                 CustomerName: result.Input,
                 Theme: "事業運",
                 RuleSetName: SelectedRuleSetName,
@@ -185,9 +185,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
                 SelectedDesignThemeId);
             // The use case returns a message and an output path, and the business status shows
             // both on separate lines.
-            var r = await _exportPdf.ExecuteAsync(req);
-            BusinessStatus = r.Message + "\n" + r.OutputPath;
-            StatusMessage = r.Message;
+            var exportResult = await _exportPdf.ExecuteAsync(request);
+            BusinessStatus = exportResult.Message + "\n" + exportResult.OutputPath;
+            StatusMessage = exportResult.Message;
         }
         catch (System.Exception ex)
         {
@@ -213,9 +213,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         // table matches the screen.
         foreach (var c in result.Characters)
         {
-            var bd = Core.Services.StrokeBreakdownService.For(c);
+            var breakdown = Core.Services.StrokeBreakdownService.For(c);
             lines.Add(new ReadingLineDto("画数", "「" + (string.IsNullOrEmpty(c.Glyph) ? c.InputGlyph : c.Glyph) + "」",
-                $"{c.Strokes}画", ChartPresenter.SourceLabel(c.Source) + "／" + bd.Formula));
+                $"{c.Strokes}画", ChartPresenter.SourceLabel(c.Source) + "／" + breakdown.Formula));
         }
         // Warnings appear after the character rows with a dash in the value column, because they
         // carry no stroke count.
@@ -340,9 +340,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// </summary>
     private SeimeiCompatibilityResult ComputePair(ReadingRequest a, ReadingRequest b)
     {
-        var ca = _executeReading.ComputeChart(a);
-        var cb = _executeReading.ComputeChart(b);
-        return _engine.Analyze(ca, cb);
+        var chartA = _executeReading.ComputeChart(a);
+        var chartB = _executeReading.ComputeChart(b);
+        return _engine.Analyze(chartA, chartB);
     }
 
     private ReadingRequest PartnerToRequest(CustomerListItem partner)

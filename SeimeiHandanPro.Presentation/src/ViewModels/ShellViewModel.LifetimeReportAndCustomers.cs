@@ -48,10 +48,10 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         // The pattern from the in-you sequence is joined with each of five aspects into keys such
         // as "{pattern}-work", so this section adds at most five lines, one per aspect that has an
         // entry.
-        var kindRow = ProfessionalReadingTextGenerator.ClassifyInYouPattern(chart.InYou.Sequence);
-        foreach (var by in new[] { "personality", "work", "social", "family", "growth" })
-            if (TextLibrary.InyouLibrary.Find($"{kindRow}-{by}") is { } iny)
-                lines.Add(new("陰陽配置深読み", $"陰陽配置×{by}", iny.Title, iny.Body));
+        var inYouPattern = ProfessionalReadingTextGenerator.ClassifyInYouPattern(chart.InYou.Sequence);
+        foreach (var aspect in new[] { "personality", "work", "social", "family", "growth" })
+            if (TextLibrary.InyouLibrary.Find($"{inYouPattern}-{aspect}") is { } iny)
+                lines.Add(new("陰陽配置深読み", $"陰陽配置×{aspect}", iny.Title, iny.Body));
 
         var earth = chart.Grids[GridKind.Earth];
         var outer = chart.Grids[GridKind.Outer];
@@ -381,8 +381,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     private void CreateCustomer()
     {
         if (TrialBlocked("顧客の登録")) return;
-        var request = BuildReadingRequestFromIntake(out var blocked);
-        if (request is null) { StatusMessage = blocked; return; }
+        var request = BuildReadingRequestFromIntake(out var error);
+        if (request is null) { StatusMessage = error; return; }
 
         // The limit of 5 is counted on the in-memory Customers list, not in the database.
         if (IsTrial && Customers.Count >= 5)
@@ -394,13 +394,13 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         var gender = request.Gender;
         // A temporary id from the time of day down to milliseconds; it is replaced by the database
         // id when the save succeeds.
-        var seed = $"C-{DateTime.Now:HHmmssfff}";
+        var temporaryId = $"C-{DateTime.Now:HHmmssfff}";
         var reading = (request.SurnameReading + " " + request.GivenReading).Trim();
         // A missing birth date is stored as 2000-01-01, which also feeds the age shown in birthday
         // alerts.
         var birth = request.BirthDate ?? new DateOnly(2000, 1, 1);
         var row = new CustomerListItem(
-            seed,
+            temporaryId,
             request.DisplayName(),
             reading,
             birth,

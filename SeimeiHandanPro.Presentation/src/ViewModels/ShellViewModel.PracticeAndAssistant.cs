@@ -243,7 +243,7 @@ public partial class ShellViewModel
         try
         {
             var lines = File.ReadAllLines(path);
-            int ok = 0, ng = 0;
+            int ok = 0, attempted = 0;
             foreach (var rawLine in lines)
             {
                 // Each line is split on every comma with no quote handling, so a quoted field that
@@ -254,21 +254,21 @@ public partial class ShellViewModel
                 if (cols.Length < 2) continue;
                 // ヘッダ行（姓/氏名 などが1列目）は読み飛ばし
                 if (cols[0].Trim() is "姓" or "氏名" or "name") continue;
-                // ng counts every data row that is attempted, and ok counts the successes, so the
-                // failures are ng − ok. For example, 5 rows with 1 exception report 5, 4 and 1.
-                ng++;
-                var sn = cols[0].Trim();
-                var gn = cols.Length > 1 ? cols[1].Trim() : "";
-                var sr = cols.Length > 2 ? cols[2].Trim() : "";
-                var gr = cols.Length > 3 ? cols[3].Trim() : "";
+                // attempted counts every data row that is tried, and ok counts the successes, so the
+                // failures are attempted − ok. For example, 5 rows with 1 exception report 5, 4 and 1.
+                attempted++;
+                var surname = cols[0].Trim();
+                var givenName = cols.Length > 1 ? cols[1].Trim() : "";
+                var surnameReading = cols.Length > 2 ? cols[2].Trim() : "";
+                var givenReading = cols.Length > 3 ? cols[3].Trim() : "";
                 try
                 {
                     // Every row uses the currently selected rule set and the fixed theme "総合", so
                     // changing the selection between runs changes every result.
                     var chart = _executeReading.ComputeChart(new ReadingRequest(
-                        sn, gn, sr, gr, SelectedRuleSetId, "総合"));
+                        surname, givenName, surnameReading, givenReading, SelectedRuleSetId, "総合"));
                     BatchResults.Add(new BatchReadingRow(
-                        DisplayName: (sn + " " + gn).Trim(),
+                        DisplayName: (surname + " " + givenName).Trim(),
                         Person: $"{chart.Grids.Person.Strokes}（{chart.Grids.Person.Fortune}）",
                         Total: $"{chart.Grids.Total.Strokes}（{chart.Grids.Total.Fortune}）",
                         Overall: chart.OverallFortune.ToString(),
@@ -279,12 +279,12 @@ public partial class ShellViewModel
                 {
                     // A failing row still produces a result row whose note holds the exception
                     // message, so a single bad name never stops the batch.
-                    BatchResults.Add(new BatchReadingRow((sn + " " + gn).Trim(), "", "", "", ex.Message));
+                    BatchResults.Add(new BatchReadingRow((surname + " " + givenName).Trim(), "", "", "", ex.Message));
                 }
             }
             // The outer catch covers only reading the file; per-row errors were already handled
             // above.
-            BatchStatus = $"{ng} 件中 {ok} 件を計算しました（失敗 {ng - ok} 件）。";
+            BatchStatus = $"{attempted} 件中 {ok} 件を計算しました（失敗 {attempted - ok} 件）。";
             StatusMessage = "CSV一括鑑定を実行しました。";
         }
         catch (Exception ex)

@@ -177,11 +177,11 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// </summary>
     private static List<int> ParseIntList(string? text)
     {
-        var xs = new List<int>();
-        if (string.IsNullOrWhiteSpace(text)) return xs;
+        var numbers = new List<int>();
+        if (string.IsNullOrWhiteSpace(text)) return numbers;
         foreach (var part in text.Split(new[] { ',', '、', ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries))
-            if (int.TryParse(part.Trim(), out var n)) xs.Add(n);
-        return xs;
+            if (int.TryParse(part.Trim(), out var n)) numbers.Add(n);
+        return numbers;
     }
 
     /// <summary>
@@ -264,9 +264,9 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         var (surname, given) = SplitName(customer.DisplayName);
         IntakeSurname = surname;
         IntakeGivenName = given;
-        var (ks, kg) = SplitName(customer.Kana);
-        IntakeSurnameReading = ks;
-        IntakeGivenReading = kg;
+        var (surnameReading, givenReading) = SplitName(customer.Kana);
+        IntakeSurnameReading = surnameReading;
+        IntakeGivenReading = givenReading;
         IntakeBirthDateText = customer.BirthDate == default ? "" : customer.BirthDate.ToString("yyyy/MM/dd");
         IntakeGenderText = customer.GenderLabel;
     }
